@@ -1,0 +1,24 @@
+using Avalonia.Controls;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+
+namespace EvroFen
+{
+    public partial class BackupMultipleWindow : Window
+    {
+        public BackupMultipleWindow()
+        {
+            InitializeComponent();
+        }
+
+        private void Border_PointerPressed(object sender, PointerPressedEventArgs e)
+        {
+            BeginMoveDrag(e);
+        }
+
+        private void CloseButton_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using Avalonia.Data.Converters;
+using System;
+using System.Globalization;
+
+
+namespace EvroFen.Helpers.Converters
+{
+    public class IsNotNullConverter: IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return value is not null;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return null;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace EvroFen.Models
+{
+    public class BackupInfo
+    {
+        public string Directory { get; set; }
+        public string Format { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace EvroFen.Services
+{
+    public class  IMAPDataService : IIMAPDataService
+    {
+        public IMAPDataService() { }
+        
+    }
+}

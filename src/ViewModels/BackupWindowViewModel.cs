@@ -1,0 +1,6 @@
+namespace EvroFen.ViewModels
+{
+    internal class BackupWindowViewModel : ViewModelBase
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace EvroFen.ViewModels
+{
+    public class SchedulerViewModel : ViewModelBase
+    {
+        public SchedulerViewModel()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Avalonia.Controls;
+using EvroFen.ViewModels;
+
+namespace EvroFen.Views;
+
+
+public partial class FilterWindow : UserControl
+{
+    public FilterWindow()
+    {
+        InitializeComponent();
+        DataContext = new FilterViewModel();
+    }
+}

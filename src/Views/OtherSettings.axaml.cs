@@ -1,0 +1,15 @@
+using Avalonia.Controls;
+using Avalonia.Input;
+using EvroFen.ViewModels;
+
+namespace EvroFen.Views
+{
+    public partial class OtherSettings : UserControl
+    {
+        public OtherSettings()
+        {
+            InitializeComponent();
+            DataContext = new OtherSettingsViewModel();
+        }
+    }
+}
