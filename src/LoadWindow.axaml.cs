@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using EvroFen.ViewModels;
 using EvroFen.Helpers;
 using EvroFen.Models;
-using EvroFen.Helpers.Enums;
+using static EvroFen.Helpers.Enums;
 using Avalonia.Threading;
 using EvroFen.Views;
 using System.Diagnostics.CodeAnalysis;
@@ -24,6 +24,12 @@ namespace EvroFen
         public DialogResult Result { get; set; }
         public Account _account { get; set; } = new Account();
         public TreeNode TreeNode { get; set; } = new TreeNode();
+
+        // For the XAML loader
+        public LoadWindow()
+        {
+            InitializeComponent();
+        }
 
         public LoadWindow(ISettingsService settingServices, Account account)
         {

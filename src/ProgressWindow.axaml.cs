@@ -5,7 +5,7 @@ using Aspose.Email.Mapi;
 using Aspose.Email.Storage.Mbox;
 using Aspose.Email.Storage.Pst;
 using Avalonia.Controls;
-using EvroFen.Helpers.Enums;
+using static EvroFen.Helpers.Enums;
 using EvroFen.Models;
 using EvroFen.ViewModels;
 using EvroFen.Views;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Avalonia.Themes.Fluent;
 using Avalonia.Styling;
 using Avalonia; // required for Application.Current
-using EvroFen.Dialogs;
 
 namespace EvroFen.Helpers
 {

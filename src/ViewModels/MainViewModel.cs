@@ -121,7 +121,7 @@ public partial class MainViewModel : ViewModelBase
         try
         {
             MailViewer = new WebView();
-            Binding binding = new() { Path = "SelectedMessage" };
+            Binding binding = new() { Path = "SelectedMessage.DisplayBody", Source = this };
             binding.Converter = Avalonia.Application.Current.FindResource("MailBodyThemeConverter") as IValueConverter;
             _mailViewer.Bind(WebView.HtmlContentProperty, binding);
             MailViewer.NavigationStarting += OnNavigationStarting;
@@ -195,7 +195,7 @@ public partial class MainViewModel : ViewModelBase
                 Token.ThrowIfCancellationRequested();
 
                 PageSettings pageSettings = new PageSettings();
-                ImapPageInfo pageInfo = ImapClient.ListMessagesByPage(loadCount, PageOffset, pageSettings);
+                ImapPageInfo pageInfo = ImapClient.ListMessagesByPage(20, PageOffset, pageSettings);
 
                 ImapMessageInfoCollection messageInfos = pageInfo.Items;
                 Token.ThrowIfCancellationRequested();

@@ -10,7 +10,7 @@ using Avalonia.Reactive;
 using Aspose.Email.Clients;
 using Aspose.Email.Clients.Imap;
 using EvroFen.Helpers;
-using EvroFen.Helpers.Enums;
+using static EvroFen.Helpers.Enums;
 using EvroFen.Models;
 using EvroFen.Services;
 using EvroFen.ViewModels;
@@ -24,6 +24,12 @@ public partial class AddEmailAccountWindow : Window
     public DialogResult Result { get; set; } = DialogResult.Cancel;
     public TreeNode TreeNode { get; set; } = new TreeNode();
     public bool IsValidationMode { get; set; }
+
+    // For the XAML loader
+    public AddEmailAccountWindow()
+    {
+        InitializeComponent();
+    }
 
     public AddEmailAccountWindow(ISettingsService settingsService, bool isValidationMode = false)
     {

@@ -19,7 +19,7 @@ namespace EvroFen.Views
             var menuItem = new MenuItem();
             // The ! indexer binds the menu entry's header to the item's Header property, so the
             // label follows that value.
-            menuItem[!HeaderedSelectingItemsControl.HeaderProperty] = new Binding("Header");
+            menuItem[!HeaderedSelectingItemsControl.HeaderProperty] = new Binding("Username");
             menuItem.Click += Username_Click;
             return menuItem;
         }
@@ -39,11 +39,11 @@ namespace EvroFen.Views
             // Icon supplies the path geometry, and HasIcon hides the fixed 16-wide icon when
             // false, so the title starts at the left edge.
             icon[!PathIcon.DataProperty] = new Binding("Icon");
-            icon[!IsVisibleProperty] = new Binding("HasIcon");
+            icon[!IsVisibleProperty] = new Binding("IsIconVisible");
             panel.Children.Add(icon);
 
             var title = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
-            title[!TextBlock.TextProperty] = new Binding("Title");
+            title[!TextBlock.TextProperty] = new Binding("Name");
             panel.Children.Add(title);
 
             var description = new TextBlock
@@ -51,10 +51,10 @@ namespace EvroFen.Views
                 Opacity = 0.7,
                 VerticalAlignment = VerticalAlignment.Center
             };
-            description[!TextBlock.TextProperty] = new Binding("Description");
+            description[!TextBlock.TextProperty] = new Binding("Count");
             // HasDescription hides the dimmed text when false, so a row without a description
             // shows only the title.
-            description[!IsVisibleProperty] = new Binding("HasDescription");
+            description[!IsVisibleProperty] = new Binding("IsCountVisible");
             panel.Children.Add(description);
 
             return panel;

@@ -18,8 +18,6 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using EvroFen.Helpers;
-using EvroFen.Popups;
-using EvroFen.Properties;
 using EvroFen.Views;
 
 namespace EvroFen.Views
@@ -49,7 +47,7 @@ namespace EvroFen.Views
             };
             // A corner radius of 20 is half of the 40 side, so the border draws as a circle.
             Grid.SetColumn(avatar, 0);
-            avatar.Bind(Border.BackgroundProperty, new Binding("AvatarBackground"));
+            avatar.Bind(Border.BackgroundProperty, new Binding("RandomColor"));
             header.Children.Add(avatar);
 
             var initials = new TextBlock
@@ -81,13 +79,13 @@ namespace EvroFen.Views
 
             var senderRead = new TextBlock { Opacity = 0.9 };
             senderRead.Classes.Add("NoWrapEllipses");
-            senderRead.Bind(TextBlock.TextProperty, new Binding("Sender"));
+            senderRead.Bind(TextBlock.TextProperty, new Binding("SenderName"));
             senderRead.Bind(Visual.IsVisibleProperty, new Binding("IsRead"));
             lines.Children.Add(senderRead);
 
             var senderUnread = new TextBlock();
             senderUnread.Classes.Add("NoWrapEllipses");
-            senderUnread.Bind(TextBlock.TextProperty, new Binding("Sender"));
+            senderUnread.Bind(TextBlock.TextProperty, new Binding("SenderName"));
             // The "!" negates IsRead, so for any value of the flag exactly one of the two sender
             // blocks is visible; the subject pair below works the same way.
             senderUnread.Bind(Visual.IsVisibleProperty, new Binding("!IsRead"));
@@ -118,10 +116,10 @@ namespace EvroFen.Views
                 Opacity = 0.7
             };
             preview.Classes.Add("NoWrapEllipses");
-            preview.Bind(TextBlock.TextProperty, new Binding("Preview"));
+            preview.Bind(TextBlock.TextProperty, new Binding("TrimmedBody"));
             // The converter turns a null or empty preview into false, so the line is hidden and
             // takes no space in the stack.
-            preview.Bind(Visual.IsVisibleProperty, new Binding("Preview") { Converter = StringConverters.IsNotNullOrEmpty });
+            preview.Bind(Visual.IsVisibleProperty, new Binding("TrimmedBody") { Converter = StringConverters.IsNotNullOrEmpty });
             lines.Children.Add(preview);
 
             // Attachment marker, date and size
@@ -143,7 +141,7 @@ namespace EvroFen.Views
             // it is missing or is not a Geometry, Data stays null and the icon draws nothing.
             if (this.TryFindResource("AttachRegular", out var attachData))
                 attachIcon.Data = attachData as Geometry;
-            attachIcon.Bind(Visual.IsVisibleProperty, new Binding("HasAttachments"));
+            attachIcon.Bind(Visual.IsVisibleProperty, new Binding("HasAttachment"));
             info.Children.Add(attachIcon);
 
             // The top margin of 10, together with centred alignment, sets the date lower than the

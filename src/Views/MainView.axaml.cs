@@ -2,20 +2,20 @@
  * Builds the whole main view in code and wires its events. InitializeComponent puts a tab strip of
  * toolbars in row 0 and, in row 1, either a three-column mail area (folder tree, message list,
  * preview) or a panel asking for a first account. Which one shows depends on whether
- * MailsAccountList is null. Every binding is a path on the DataContext, and the click handlers
- * forward to viewModel. Dialogs open as modal windows when CurrentApp.IsDesktopApp is true.
- * Otherwise a view is set into MainContentArea, made the view model's CurrentViewModel, and File1
- * is hidden. The create methods assign FolderTree, ListView and MailPreview, which the handlers
- * later read.
+ * ImapClient is null. Every binding is a path on the DataContext, and the click handlers
+ * open their dialogs as modal windows. The create methods assign FolderTree, ListView and
+ * MailPreview, which the handlers later read.
  */
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
+using Avalonia.Markup.Xaml;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
@@ -25,9 +25,7 @@ using Avalonia.VisualTree;
 using Avalonia.Xaml.Interactivity;
 using AvaloniaWebView;
 using EvroFen.Models;
-using EvroFen.Utils;
 using EvroFen.ViewModels;
-using EvroFen.Views.APIViews;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -38,7 +36,6 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
-using static EvroFen.Synchronization.EWSCommands;
 
 namespace EvroFen.Views;
 
@@ -63,6 +60,7 @@ public partial class MainView : UserControl
     /// </summary>
     private void InitializeComponent()
     {
+        AvaloniaXamlLoader.Load(this);
         Styles.Add(new Style(x => x.OfType<FlyoutPresenter>())
         {
             Setters =
@@ -112,7 +110,7 @@ public partial class MainView : UserControl
 
     /// <summary>
     /// Holds the account entry points and the licence buttons. Buy and Activate and the separators
-    /// before them are all bound to IsTrialVersion, so they hide or show as a group. The separator
+    /// before them are all bound to IsDemo, so they hide or show as a group. The separator
     /// after Add Account has no binding and always shows.
     /// </summary>
     private TabItem CreateHomeTab()
@@ -133,7 +131,16 @@ public partial class MainView : UserControl
             Padding = new Thickness(10),
             Header = CreateMenuHeader("MailReadRegular", "Open recent account")
         };
-        recentAccountsItem.Bind(ItemsControl.ItemsSourceProperty, new Binding("RecentAccounts"));
+        addAccountMenu.Opening += (_, _) =>
+        {
+            recentAccountsItem.Items.Clear();
+            foreach (var account in (DataContext as MainViewModel)?.RecentAccounts ?? [])
+            {
+                var accountItem = BuildUserMenuItem();
+                accountItem.DataContext = account;
+                recentAccountsItem.Items.Add(accountItem);
+            }
+        };
         addAccountMenu.Items.Add(recentAccountsItem);
 
         var addAccountItem = new MenuItem
@@ -187,10 +194,32 @@ public partial class MainView : UserControl
         exportButton.Click += ExportButton_Click;
         ToolTip.SetPlacement(exportButton, PlacementMode.Bottom);
 
+        var backupButton = new Button
+        {
+            Height = 32,
+            Background = Brushes.Transparent,
+            Content = CreateToolBarContent("SaveRegular", "Backup")
+        };
+        backupButton.Classes.Add("toolBarButton");
+        backupButton.Click += BackupButton_Click;
+        ToolTip.SetPlacement(backupButton, PlacementMode.Bottom);
+        ToolTip.SetTip(backupButton, CreateToolTipContent("Backup", "Click to create a backup job."));
+
+        var backupMultipleButton = new Button
+        {
+            Height = 32,
+            Background = Brushes.Transparent,
+            Content = CreateToolBarContent("MailCopyRegular", "Backup Multiple Accounts")
+        };
+        backupMultipleButton.Classes.Add("toolBarButton");
+        backupMultipleButton.Click += BackupMultipleAccountButton_Click;
+        ToolTip.SetPlacement(backupMultipleButton, PlacementMode.Bottom);
+        ToolTip.SetTip(backupMultipleButton, CreateToolTipContent("Backup Multiple Accounts", "Click to back up several accounts."));
+
         var buySeparator = CreateToolBarSeparator();
-        // This shares the IsTrialVersion binding with the Buy button, so the gap vanishes together
+        // This shares the IsDemo binding with the Buy button, so the gap vanishes together
         // with the button.
-        buySeparator.Bind(Visual.IsVisibleProperty, new Binding("IsTrialVersion"));
+        buySeparator.Bind(Visual.IsVisibleProperty, new Binding("IsDemo"));
 
         var buyButton = new Button
         {
@@ -200,14 +229,14 @@ public partial class MainView : UserControl
         };
         buyButton.Classes.Add("toolBarButton");
         buyButton.Click += BuyButton_Click;
-        buyButton.Bind(Visual.IsVisibleProperty, new Binding("IsTrialVersion"));
+        buyButton.Bind(Visual.IsVisibleProperty, new Binding("IsDemo"));
         ToolTip.SetPlacement(buyButton, PlacementMode.Bottom);
         // The tooltip is a two-line panel built by CreateToolTipContent, a title and a smaller
         // description.
         ToolTip.SetTip(buyButton, CreateToolTipContent("Buy License", "Click to purchase the license."));
 
         var activateSeparator = CreateToolBarSeparator();
-        activateSeparator.Bind(Visual.IsVisibleProperty, new Binding("IsTrialVersion"));
+        activateSeparator.Bind(Visual.IsVisibleProperty, new Binding("IsDemo"));
 
         var activateButton = new Button
         {
@@ -217,7 +246,7 @@ public partial class MainView : UserControl
         };
         activateButton.Classes.Add("toolBarButton");
         activateButton.Click += ActivateButton_Click;
-        activateButton.Bind(Visual.IsVisibleProperty, new Binding("IsTrialVersion"));
+        activateButton.Bind(Visual.IsVisibleProperty, new Binding("IsDemo"));
         ToolTip.SetPlacement(activateButton, PlacementMode.Bottom);
 
         // Children are added in the order they appear left to right, with 2 pixels of spacing
@@ -230,6 +259,10 @@ public partial class MainView : UserControl
         toolBar.Children.Add(addAccountButton);
         toolBar.Children.Add(CreateToolBarSeparator());
         toolBar.Children.Add(exportButton);
+        toolBar.Children.Add(CreateToolBarSeparator());
+        toolBar.Children.Add(backupButton);
+        toolBar.Children.Add(CreateToolBarSeparator());
+        toolBar.Children.Add(backupMultipleButton);
         toolBar.Children.Add(buySeparator);
         toolBar.Children.Add(buyButton);
         toolBar.Children.Add(activateSeparator);
@@ -240,7 +273,7 @@ public partial class MainView : UserControl
 
     /// <summary>
     /// Holds About, Guide and Offline Activation. Only Offline Activation is bound to
-    /// IsTrialVersion. The two separators before it stay visible even when it is hidden.
+    /// IsDemo. The two separators before it stay visible even when it is hidden.
     /// </summary>
     private TabItem CreateHelpTab()
     {
@@ -274,7 +307,7 @@ public partial class MainView : UserControl
         };
         offlineActivationButton.Classes.Add("toolBarButton");
         offlineActivationButton.Click += OfflineActivationButton_Click;
-        offlineActivationButton.Bind(Visual.IsVisibleProperty, new Binding("IsTrialVersion"));
+        offlineActivationButton.Bind(Visual.IsVisibleProperty, new Binding("IsDemo"));
         ToolTip.SetPlacement(offlineActivationButton, PlacementMode.Bottom);
         ToolTip.SetTip(offlineActivationButton, CreateToolTipContent("Offline Activation", "Click to activate offline."));
 
@@ -307,9 +340,9 @@ public partial class MainView : UserControl
             Margin = new Thickness(0, 10, 0, 0)
         };
         Grid.SetRow(mailGrid, 1);
-        // This is shown only while MailsAccountList is not null. An empty but non-null list still
+        // This is shown only while ImapClient is not null. An empty but non-null list still
         // shows the mail area rather than the no-account panel.
-        mailGrid.Bind(Visual.IsVisibleProperty, new Binding("MailsAccountList") { Converter = FindConverter("IsNotNullConverter") });
+        mailGrid.Bind(Visual.IsVisibleProperty, new Binding("ImapClient") { Converter = FindConverter("IsNotNullConverter") });
 
         FolderTree = new TreeView
         {
@@ -318,13 +351,14 @@ public partial class MainView : UserControl
             SelectionMode = SelectionMode.Single
         };
         Grid.SetColumn(FolderTree, 0);
-        // TreeRootNodes supplies the nodes. SelectedNode is kept in step in both directions, and
+        // Nodes supplies the nodes. SelectedNode is kept in step in both directions, and
         // the header's folder name reads it as SelectedNode.Name.
-        FolderTree.Bind(ItemsControl.ItemsSourceProperty, new Binding("TreeRootNodes"));
+        FolderTree.Bind(ItemsControl.ItemsSourceProperty, new Binding("Nodes"));
         FolderTree.Bind(TreeView.SelectedItemProperty, new Binding("SelectedNode") { Mode = BindingMode.TwoWay });
         // Besides the two-way binding, each selection change goes to the view model with the
         // ListView, so the view model can act on the message list directly.
         FolderTree.SelectionChanged += TreeView_SelectionChanged;
+        FolderTree.ItemTemplate = new FuncTreeDataTemplate<TreeNode>((_, _) => BuildItemRow(), node => node.Nodes);
         // The style sets IsExpanded true on every TreeViewItem, so folders start expanded. It also
         // removes padding and rounds the item corners.
         FolderTree.Styles.Add(new Style(x => x.OfType<TreeViewItem>())
@@ -465,11 +499,12 @@ public partial class MainView : UserControl
             VerticalAlignment = VerticalAlignment.Stretch
         };
         Grid.SetRow(ListView, 1);
-        ListView.Bind(ItemsControl.ItemsSourceProperty, new Binding("Messages"));
+        ListView.Bind(ItemsControl.ItemsSourceProperty, new Binding("FilteredMessages"));
         ListView.Bind(TemplatedControl.BorderBrushProperty, new DynamicResourceExtension("SystemBaseLowColor"));
         ListView.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("SelectedMessage") { Mode = BindingMode.TwoWay });
         ListView.Bind(Visual.IsVisibleProperty, new Binding("HasMessages"));
         ListView.SelectionChanged += ListBox_SelectionChanged;
+        ListView.ItemTemplate = new FuncDataTemplate<MessageInfo>((_, _) => BuildMailItem());
 
         // Attaches the project's ScrollBottomBehavior to the list through Interaction. Its Command
         // is bound to LoadMoreCommand on the DataContext.
@@ -640,7 +675,7 @@ public partial class MainView : UserControl
             Child = initials
         };
         Grid.SetColumn(avatar, 0);
-        avatar.Bind(Border.BackgroundProperty, new Binding("SelectedMessage.AvatarBackground"));
+        avatar.Bind(Border.BackgroundProperty, new Binding("SelectedMessage.RandomColor"));
         senderRow.Children.Add(avatar);
 
         var addressGrid = new Grid
@@ -660,10 +695,10 @@ public partial class MainView : UserControl
         var fromText = new TextBlock();
         // The same From text is used as the tooltip, so an address cut off by the NoWrapEllipses
         // class can still be read.
-        fromText.Bind(ToolTip.TipProperty, new Binding("SelectedMessage.From"));
+        fromText.Bind(ToolTip.TipProperty, new Binding("SelectedMessage.DisplayFrom"));
         fromText.Classes.Add("NoWrapEllipses");
         Grid.SetRow(fromText, 0);
-        fromText.Bind(TextBlock.TextProperty, new Binding("SelectedMessage.From"));
+        fromText.Bind(TextBlock.TextProperty, new Binding("SelectedMessage.DisplayFrom"));
         addressPanel.Children.Add(fromText);
 
         var toText = new TextBlock
@@ -672,7 +707,7 @@ public partial class MainView : UserControl
         };
         toText.Classes.Add("NoWrapEllipses");
         Grid.SetRow(toText, 1);
-        toText.Bind(TextBlock.TextProperty, new Binding("SelectedMessage.To"));
+        toText.Bind(TextBlock.TextProperty, new Binding("SelectedMessage.DisplayTo"));
         addressPanel.Children.Add(toText);
 
         addressGrid.Children.Add(addressPanel);
@@ -708,12 +743,13 @@ public partial class MainView : UserControl
         previewGrid.Children.Add(senderRow);
 
         // The item source is the DataContext's Attachments collection. The row's visibility, by
-        // contrast, follows SelectedMessage.HasAttachments.
+        // contrast, follows SelectedMessage.HasAttachment.
         var attachmentsList = new ItemsControl
         {
             HorizontalAlignment = HorizontalAlignment.Stretch
         };
         attachmentsList.Bind(ItemsControl.ItemsSourceProperty, new Binding("Attachments"));
+        attachmentsList.ItemTemplate = (IDataTemplate)Resources["AttachmentCard"];
 
         // Vertical scrolling is disabled and horizontal scrolling is automatic, so a long
         // attachment list scrolls sideways inside a row at least 50 pixels tall.
@@ -728,7 +764,7 @@ public partial class MainView : UserControl
             Content = attachmentsList
         };
         Grid.SetRow(attachmentsViewer, 2);
-        attachmentsViewer.Bind(Visual.IsVisibleProperty, new Binding("SelectedMessage.HasAttachments"));
+        attachmentsViewer.Bind(Visual.IsVisibleProperty, new Binding("SelectedMessage.HasAttachment"));
         previewGrid.Children.Add(attachmentsViewer);
 
         MailPreview = new WebView
@@ -740,7 +776,7 @@ public partial class MainView : UserControl
         Grid.SetRow(MailPreview, 3);
         // The HTML body goes through the MailBodyThemeConverter resource before the WebView
         // receives it as HtmlContent.
-        MailPreview.Bind(WebView.HtmlContentProperty, new Binding("SelectedMessage.HtmlBody") { Converter = FindConverter("MailBodyThemeConverter") });
+        MailPreview.Bind(WebView.HtmlContentProperty, new Binding("SelectedMessage.DisplayBody") { Converter = FindConverter("MailBodyThemeConverter") });
         previewGrid.Children.Add(MailPreview);
 
         return previewGrid;
@@ -748,7 +784,7 @@ public partial class MainView : UserControl
 
     /// <summary>
     /// Placed in row 1 over the same cell as the mail grid. It is visible only while
-    /// MailsAccountList is null, which is the inverse of the mail grid's binding.
+    /// ImapClient is null, which is the inverse of the mail grid's binding.
     /// </summary>
     private StackPanel CreateNoAccountPanel()
     {
@@ -759,7 +795,7 @@ public partial class MainView : UserControl
             VerticalAlignment = VerticalAlignment.Center
         };
         Grid.SetRow(noAccountPanel, 1);
-        noAccountPanel.Bind(Visual.IsVisibleProperty, new Binding("MailsAccountList") { Converter = FindConverter("IsNullConverter") });
+        noAccountPanel.Bind(Visual.IsVisibleProperty, new Binding("ImapClient") { Converter = FindConverter("IsNullConverter") });
 
         noAccountPanel.Children.Add(new Image
         {
@@ -940,569 +976,5 @@ public partial class MainView : UserControl
     private static Bitmap LoadImage(string fileName)
     {
         return new Bitmap(AssetLoader.Open(new Uri("avares://NordeLix IMAP Backup Tool/Assets/Images/" + fileName)));
-    }
-
-    private void InitLicense()
-    {
-    }
-
-    /// <summary>
-    /// Returns early when the sender is not a ListBox or has no SelectedItems. SelectedItems is
-    /// handed to the view model as it is.
-    /// </summary>
-    private void ListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
-    {
-        if (sender is not ListBox lb || lb.SelectedItems is null)
-        {
-            return;
-        }
-
-        viewModel.SelectedMessages = lb.SelectedItems;
-
-        // With exactly one item selected, the view model gets that message and HasSelectedMessage
-        // becomes true. The cast throws if the item is not a MessageInfo.
-        if (lb.SelectedItems.Count == 1)
-        {
-            viewModel.HasSelectedMessage = true;
-            viewModel.SelectedMessage = (MessageInfo)lb.SelectedItems[0];
-            return;
-        }
-
-        // With zero or several items selected, only the flag is cleared, and SelectedMessage is
-        // left to the two-way binding.
-        viewModel.HasSelectedMessage = false;
-    }
-
-    /// <summary>
-    /// The refresh calls run only after the view model's export task has completed.
-    /// MailsAccount_CollectionChanged is called with null sender and arguments.
-    /// </summary>
-    private async void ExportButton_Click(object? sender, RoutedEventArgs e)
-    {
-        await viewModel.ExportButton_Click(sender, e);
-
-        MailsAccount_CollectionChanged(null, null);
-        DisplayAccountCount();
-    }
-
-    /// <summary>
-    /// The tree's selection change and the ListView control are passed through, so the view model
-    /// decides what to load into the message list.
-    /// </summary>
-    private void TreeView_SelectionChanged(object sender, SelectionChangedEventArgs e)
-    {
-        viewModel.TreeView_SelectionChanged(sender, e, ListView);
-    }
-
-    private void DisplayAccountCount()
-    {
-        // A null account list counts as 0.
-        int countAccount = viewModel.MailsAccountList?.Count ?? 0;
-
-        // With two or more accounts, the label is filled from the SidebarCount format resource.
-        // The count is argument 0 and the SidebarAccounts text is argument 1, and two spaces are
-        // appended. With 0 or 1 account, the label is cleared and made transparent.
-        if (countAccount > 1)
-        {
-            MultipleAccounts.Background = (IBrush?)Application.Current?.FindResource("ColorBG_AccentColor");
-            string text = string.Format((string)Application.Current?.FindResource("SidebarCount"), countAccount, (string)Application.Current?.FindResource("SidebarAccounts"));
-            MultipleAccounts.Text = text + "  ";
-        }
-        else
-        {
-            MultipleAccounts.Background = Brushes.Transparent;
-            MultipleAccounts.Text = "";
-        }
-    }
-
-    private void ForceRefreshRecentAccountData()
-    {
-        // Acts only when there are more than five accounts and the tree has a root node. With six
-        // accounts, for example, it runs; with five, it does nothing.
-        if (viewModel.MailsAccountList?.Count > 5 && viewModel.TreeRootNodes.Count > 0)
-        {
-            var firstAccount = viewModel.TreeRootNodes[0];
-            // Setting false and then true, rather than only true, makes the first root pass
-            // through a collapsed state even if it was already expanded. Its child folders get the
-            // same treatment.
-            firstAccount.IsExpanded = false;
-            firstAccount.IsExpanded = true;
-
-            if (firstAccount.IsExpanded)
-            {
-                var firstFolders = firstAccount.Children;
-
-                foreach (var folder in firstFolders)
-                {
-                    folder.IsExpanded = false;
-                    folder.IsExpanded = true;
-                }
-            }
-        }
-    }
-
-    /// <summary>
-    /// Runs when the add-account window closes and re-expands tree nodes depending on how many
-    /// accounts now exist. It returns early if either the tree roots or the account list is null.
-    /// </summary>
-    private void AddExistingAccountData()
-    {
-        if (viewModel.TreeRootNodes == null || viewModel.MailsAccountList == null)
-        {
-            return;
-        }
-
-        // idx is the index of the newest account, so 0 means exactly one account is in the list.
-        var idx = viewModel.MailsAccountList.Count - 1;
-
-        if (idx == 0)
-        {
-            // For the first account, ralink_Click is called if the selected tree node is a
-            // category, or if the list holds one item with no ListBoxItem container at index 0.
-            if ((FolderTree.SelectedItem is TreeNodeModel node && node.IsCategory) || (ListView.Items.Count == 1 && ListView.ContainerFromIndex(0) is not ListBoxItem))
-            {
-                ralink_Click(null, null);
-            }
-            ForceRefreshRecentAccountData();
-        }
-        else
-        {
-            // For later accounts, the first root may be refreshed, and then the children of the
-            // last root, which is taken to be the newest account, are collapsed and re-expanded if
-            // that root is expanded.
-            ForceRefreshRecentAccountData();
-
-            var lastAccounts = viewModel.TreeRootNodes;
-            var lastAccount = lastAccounts[lastAccounts.Count - 1];
-
-            if (lastAccount.IsExpanded)
-            {
-                var lastFolders = lastAccount.Children;
-
-                foreach (var item in lastFolders)
-                {
-                    item.IsExpanded = false;
-                    item.IsExpanded = true;
-                }
-            }
-        }
-    }
-
-    /// <summary>
-    /// On desktop this opens a modal add-account window owned by this control's window. ShowDialog
-    /// is not awaited, so the method returns at once, and the tree refresh is left to the Closed
-    /// handler. That handler runs however the window was closed.
-    /// </summary>
-    private void AddAccountMenuItem_Click(object? sender, RoutedEventArgs e)
-    {
-        if (CurrentApp.IsDesktopApp)
-        {
-            AddAccountWindow addAccount = new()
-            {
-                WindowStartupLocation = WindowStartupLocation.CenterOwner,
-                DataContext = new ViewModels.APIViewModels.AddAccountViewModel(null, viewModel),
-            };
-
-            addAccount.Closed += (_, _) => AddExistingAccountData();
-            addAccount.ShowDialog(this.GetVisualRoot() as Window);
-        }
-        else
-        {
-            // Without a desktop window, the add-account view model becomes CurrentViewModel, and
-            // its view is shown in MainContentArea. File1, when present, is hidden while the view
-            // is shown.
-            viewModel.CurrentViewModel = new ViewModels.APIViewModels.AddAccountViewModel(null, viewModel);
-
-            var content = new AddAccountView
-            {
-                DataContext = viewModel.CurrentViewModel
-            };
-
-            MainContentArea.Content = content;
-            MainContentArea.IsVisible = true;
-
-            viewModel.CurrentViewModel.IsVisible = true;
-
-            if (viewModel.File1 is not null)
-            {
-                viewModel.File1.IsVisible = false;
-            }
-        }
-    }
-
-    /// <summary>
-    /// This follows the same desktop-or-embedded pattern as adding an account. No Closed handler is
-    /// attached here, so this method does not refresh the tree after the dialog.
-    /// </summary>
-    private void ManageAccounts_Click(object? sender, RoutedEventArgs e)
-    {
-        if (CurrentApp.IsDesktopApp)
-        {
-            ManageAccountsWindow manageAccounts = new()
-            {
-                WindowStartupLocation = WindowStartupLocation.CenterOwner,
-                DataContext = new ViewModels.APIViewModels.ManageAccountsViewModel(viewModel),
-            };
-
-            manageAccounts.ShowDialog(this.GetVisualRoot() as Window);
-        }
-        else
-        {
-            var manageAccountsVm = new ViewModels.APIViewModels.ManageAccountsViewModel(viewModel);
-            viewModel.CurrentViewModel = manageAccountsVm;
-
-            var content = new ManageAccountsView
-            {
-                DataContext = manageAccountsVm
-            };
-
-            MainContentArea.Content = content;
-            MainContentArea.IsVisible = true;
-
-            viewModel.CurrentViewModel.IsVisible = true;
-
-            if (viewModel.File1 is not null)
-            {
-                viewModel.File1.IsVisible = false;
-            }
-        }
-    }
-
-    private void ExportOnClick(object? sender, RoutedEventArgs e)
-    {
-        // Opens the sender's context menu. It does nothing when the sender is not a Button or has
-        // no ContextMenu.
-        if (sender is not Button btn || btn.ContextMenu is null)
-        {
-            return;
-        }
-
-        btn.ContextMenu.Open();
-    }
-
-    private void SaveMessage_Click(object sender, RoutedEventArgs e)
-    {
-        // Acts only on a MenuItem whose CommandParameter holds a MessageInfo. The task from Save
-        // is discarded, so this handler does not wait for it or observe its failures.
-        if (sender is not MenuItem menuItem || menuItem.CommandParameter is not MessageInfo mail)
-        {
-            return;
-        }
-
-        _ = viewModel.Save(mail);
-    }
-
-    private void PrintMessage_Click(object sender, RoutedEventArgs e)
-    {
-        if (sender is not MenuItem menuItem || menuItem.CommandParameter is not MessageInfo message)
-        {
-            return;
-        }
-
-        // Printing goes ahead only for messages with IsMAILMessage set whose account uses MAPI or
-        // EWS; every other case returns silently.
-        if (!message.IsMAILMessage)
-        {
-            return;
-        }
-
-        if (message.SelectedAccount.ProtocolType != ProtocolType.MAPI &&
-            message.SelectedAccount.ProtocolType != ProtocolType.EWS)
-        {
-            return;
-        }
-
-        // The target folder is named after the message's LoadMessageID under
-        // AppDataFolder/Data/Cache. For example, ID 42 gives a folder ending in "dummy_42". The
-        // file name is the subject with invalid characters removed.
-        var tempfolder = FileSystemHelper.GetDirPath(Path.Combine(Constants.AppDataFolder, "Data", "Cache", $"dummy_{message.LoadMessageID}"));
-        var pdfFilePath = Path.Combine(FileSystemHelper.CreateNonExistingFolderPath(tempfolder), $"{FileSystemHelper.RemoveInvalidCharacters(message.Mail.Subject)}");
-
-        List<string> pdfFile = new() { pdfFilePath };
-
-        // MAPI accounts go through ExportPDF. EWS accounts go through ExportOfficeAccountsPDF with
-        // the protocol and account. Both export viewModel.SelectedMessages rather than only the
-        // clicked message.
-        if (message.SelectedAccount.ProtocolType == ProtocolType.MAPI)
-        {
-            viewModel.ExportFilterSelectionViewModel.ExportPDF(viewModel.SelectedMessages, pdfFile, null, null, null);
-        }
-        else
-        {
-            viewModel.ExportFilterSelectionViewModel.ExportOfficeAccountsPDF(viewModel.SelectedMessages, pdfFile, message.SelectedAccount.ProtocolType, message.SelectedAccount);
-        }
-    }
-
-    private void SoftwareGuideButton_Click(object? sender, RoutedEventArgs e)
-    {
-        var url = "https://www.vendor.example/imap-backup-software.html#tab-id-3";
-        // The task is discarded, so the handler returns without waiting for the page to open.
-        _ = OpenWebPageAsync(url);
-    }
-
-    private void OfflineActivationButton_Click(object? sender, RoutedEventArgs e)
-    {
-        // An already licensed install gets an information message and no activation window.
-        if (CurrentApp.IsLicensed)
-        {
-            CurrentApp.ShowWarningMessage("IMAP Backup Tool License Key is Already Activated", "Information");
-            return;
-        }
-
-        // The catch covers only building and opening the window or view. Any exception is reported
-        // with the internet-connection message and logged as a warning.
-        try
-        {
-            if (CurrentApp.IsDesktopApp)
-            {
-                OfflineActivationWindow offlineActivationWindow = new()
-                {
-                    DataContext = new ViewModels.APIViewModels.OfflineActivationViewModel(null, viewModel),
-                    WindowStartupLocation = WindowStartupLocation.CenterOwner
-                };
-
-                offlineActivationWindow.ShowDialog(this.GetVisualRoot() as Window);
-            }
-            else
-            {
-                viewModel.CurrentViewModel = new ViewModels.APIViewModels.OfflineActivationViewModel(null, viewModel);
-
-                var content = new EvroFen.Views.APIViews.OfflineActivationView
-                {
-                    DataContext = viewModel.CurrentViewModel
-                };
-
-                MainContentArea.Content = content;
-                MainContentArea.IsVisible = true;
-
-                viewModel.CurrentViewModel.IsVisible = true;
-
-                if (viewModel.File1 is not null)
-                {
-                    viewModel.File1.IsVisible = false;
-                }
-            }
-        }
-        catch (Exception ex)
-        {
-            CurrentApp.ShowWarningMessage("NordeLix IMAP Backup Tool requires an active internet connection to activate the license.\r\n\r\nPlease check your network connection and try again.\r\n\r\nIf the issue persists, contact our support. ", "Information");
-            CurrentApp.WriteLog("IMAPApp", ex.Message, System.Diagnostics.EventLogEntryType.Warning);
-        }
-    }
-
-    /// <summary>
-    /// Pressing the pointer on the logo opens a fixed website through OpenWebPageAsync without
-    /// awaiting it.
-    /// </summary>
-    private void logo_MouseDown(object sender, PointerPressedEventArgs e)
-    {
-        var url = "https://www.vendor.example";
-        _ = OpenWebPageAsync(url);
-    }
-
-    private void BuyButton_Click(object? sender, RoutedEventArgs e)
-    {
-        try
-        {
-            // An already licensed install gets the same information message as the other licence
-            // buttons, and no request is sent.
-            if (CurrentApp.IsLicensed)
-            {
-                CurrentApp.ShowWarningMessage("IMAP Backup Tool License Key is Already Activated", "Information");
-                return;
-            }
-
-            var httpClient = new HttpClient();
-            // The request body is the JSON object {"purchase_type":"buy_now"}, sent as UTF-8
-            // application/json.
-            var content = new StringContent(JsonSerializer.Serialize(new
-            {
-                purchase_type = "buy_now"
-            }), Encoding.UTF8, "application/json");
-
-            // Task.Run starts PostAsync on a pool thread, and .Result waits for the response
-            // before going on. Network failures surface as exceptions handled by the outer catch.
-            var result = Task.Run(() =>
-            {
-                return httpClient.PostAsync("https://fly.vendor.example/api/purchase", content);
-            }).Result;
-
-            if (result.IsSuccessStatusCode)
-            {
-                var text = result.Content.ReadAsStringAsync().Result;
-                // Deserialize<object> yields a boxed JsonElement here. A body of JSON null would
-                // make this cast throw, and a non-numeric status would make GetInt32 throw; both
-                // land in the outer catch.
-                var onlineBuyData = (JsonElement)JsonSerializer.Deserialize<object>(text);
-
-                // Success requires a body whose status field is 200, not only an HTTP success
-                // code. The purchase URL is opened only when it is non-empty. An empty URL falls
-                // through with no message.
-                if (onlineBuyData.TryGetProperty("status", out var status) && status.GetInt32() == 200)
-                {
-                    if (onlineBuyData.TryGetProperty("purchase_url", out JsonElement purchaseUrl))
-                    {
-                        var url = purchaseUrl.GetString();
-
-                        if (!string.IsNullOrEmpty(url))
-                        {
-                            _ = OpenWebPageAsync(url);
-                            return;
-                        }
-                    }
-                    else
-                    {
-                        // Exception2 is created only to carry the text for the message and the
-                        // log; it is never thrown.
-                        Exception2 ex = new("Something went wrong");
-                        CurrentApp.ShowWarningMessage("Something went wrong\r\n\r\nPlease try again", "Information");
-                        CurrentApp.WriteLog("IMAPApp", ex.Message, System.Diagnostics.EventLogEntryType.Warning);
-                    }
-                }
-                else
-                {
-                    // A status other than 200, or a missing status, shows the body's detail string
-                    // if present, and the raw body text otherwise.
-                    Exception2 ex = new(onlineBuyData.TryGetProperty("detail", out var detail) ? detail.GetString() ?? "" : text);
-                    CurrentApp.ShowWarningMessage($"{ex.Message}\r\n\r\nPlease try again", "Information");
-                    CurrentApp.WriteLog("IMAPApp", ex.Message, System.Diagnostics.EventLogEntryType.Warning);
-                }
-            }
-            else
-            {
-                var text = result.Content.ReadAsStringAsync().Result;
-                // For an HTTP error status, a body starting with '{' is read as a PurchaseResponse
-                // and its Detail is shown. Any other body is shown as is, and an empty one gives
-                // an empty message.
-                Exception2 ex = new(!string.IsNullOrEmpty(text) && text.StartsWith('{') ? JsonSerializer.Deserialize<Models.WebResponses.PurchaseResponse?>(text)?.Detail ?? "" : text);
-                CurrentApp.ShowWarningMessage($"{ex.Message}\r\n\r\nPlease try again", "Information");
-                CurrentApp.WriteLog("IMAPApp", ex.Message, System.Diagnostics.EventLogEntryType.Warning);
-            }
-        }
-        catch (Exception ex)
-        {
-            // Any exception from the request or parsing is shown with its message plus a network
-            // hint, and logged as a warning.
-            CurrentApp.ShowWarningMessage($"{ex.Message}\r\n\r\nPlease ensure that you have a valid internet connection and check your network settings.", "Information");
-            CurrentApp.WriteLog("IMAPApp", ex.Message, System.Diagnostics.EventLogEntryType.Warning);
-        }
-    }
-
-    private void ActivateButton_Click(object? sender, RoutedEventArgs e)
-    {
-        OpenActivation();
-    }
-
-    /// <summary>
-    /// Shared by the Activate button. Constants.IsFreeTrial chooses the activation screen:
-    /// ActivateLicenseViewModel with LicenseWindow or ActivateLicenseView, or NewLicenseViewModel
-    /// with ActivateLicenseWindow or NewLicenseView.
-    /// </summary>
-    private void OpenActivation()
-    {
-        if (CurrentApp.IsLicensed)
-        {
-            CurrentApp.ShowWarningMessage("IMAP Backup Tool License Key is Already Activated", "Information");
-            return;
-        }
-
-        if (CurrentApp.IsDesktopApp)
-        {
-            if (EvroFen.Utils.Constants.IsFreeTrial)
-            {
-                LicenseWindow licenseWindow = new()
-                {
-                    WindowStartupLocation = WindowStartupLocation.CenterOwner,
-                    DataContext = new ViewModels.APIViewModels.ActivateLicenseViewModel(null, viewModel),
-                };
-
-                licenseWindow.ShowDialog(this.GetVisualRoot() as Window);
-            }
-            else
-            {
-                ActivateLicenseWindow newLicWindow = new()
-                {
-                    WindowStartupLocation = WindowStartupLocation.CenterOwner,
-                    DataContext = new ViewModels.APIViewModels.NewLicenseViewModel(null, viewModel),
-                };
-
-                newLicWindow.ShowDialog(this.GetVisualRoot() as Window);
-            }
-        }
-        else
-        {
-            // The embedded path sets CurrentViewModel and fills MainContentArea. Unlike the other
-            // embedded screens, it does not set CurrentViewModel.IsVisible.
-            if (EvroFen.Utils.Constants.IsFreeTrial)
-            {
-                viewModel.CurrentViewModel = new ViewModels.APIViewModels.ActivateLicenseViewModel(null, viewModel);
-                var content = new ActivateLicenseView
-                {
-                    DataContext = viewModel.CurrentViewModel
-                };
-
-                MainContentArea.Content = content;
-                MainContentArea.IsVisible = true;
-            }
-            else
-            {
-                viewModel.CurrentViewModel = new ViewModels.APIViewModels.NewLicenseViewModel(null, viewModel);
-                var content = new NewLicenseView
-                {
-                    DataContext = viewModel.CurrentViewModel
-                };
-
-                MainContentArea.Content = content;
-                MainContentArea.IsVisible = true;
-            }
-
-            if (viewModel.File1 is not null)
-            {
-                viewModel.File1.IsVisible = false;
-            }
-        }
-    }
-
-    private void AboutButton_Click(object? sender, RoutedEventArgs e)
-    {
-        OpenAboutView();
-    }
-
-    /// <summary>
-    /// Shows the About screen as a modal window on desktop, or otherwise embedded in
-    /// MainContentArea with File1 hidden. AboutViewModel gets only a null argument and not the main
-    /// view model.
-    /// </summary>
-    private void OpenAboutView()
-    {
-        if (CurrentApp.IsDesktopApp)
-        {
-            AboutWindow aboutWindow = new()
-            {
-                DataContext = new ViewModels.APIViewModels.AboutViewModel(null),
-                WindowStartupLocation = WindowStartupLocation.CenterOwner
-            };
-
-            aboutWindow.ShowDialog(this.GetVisualRoot() as Window);
-        }
-        else
-        {
-            viewModel.CurrentViewModel = new ViewModels.APIViewModels.AboutViewModel(null);
-
-            var content = new EvroFen.Views.APIViews.AboutView
-            {
-                DataContext = viewModel.CurrentViewModel
-            };
-
-            MainContentArea.Content = content;
-            MainContentArea.IsVisible = true;
-
-            viewModel.CurrentViewModel.IsVisible = true;
-
-            if (viewModel.File1 is not null)
-            {
-                viewModel.File1.IsVisible = false;
-            }
-        }
     }
 }

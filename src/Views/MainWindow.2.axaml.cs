@@ -12,8 +12,9 @@ using System.ComponentModel;
 using TreeksLicensingLibrary2.EasyIntegration;
 using Avalonia.Controls.Platform;
 using EvroFen.Helpers;
-using EvroFen.Helpers.Enums;
+using static EvroFen.Helpers.Enums;
 using EvroFen.ViewModels;
+using License = Aspose.Email.License;
 
 namespace EvroFen.Views;
 

@@ -33,13 +33,13 @@ using System.Net.Http;
 using AvaloniaWebView;
 using System.Text.Json;
 using CommunityToolkit.Mvvm.Messaging;
-using EvroFen.Messages;
 using Aspose.Email.Clients;
 using TreeksLicensingLibrary2;
 using Avalonia.Threading;
 using Avalonia.Media.Imaging;
 using EvroFen.Views;
 using static EvroFen.Helpers.Enums;
+using VisualExtensions = Avalonia.VisualTree.VisualExtensions;
 
 namespace EvroFen.Views
 {

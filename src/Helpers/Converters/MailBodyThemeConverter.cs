@@ -1,4 +1,6 @@
+using Avalonia;
 using Avalonia.Data.Converters;
+using Avalonia.Styling;
 using System;
 using System.Globalization;
 
@@ -6,22 +8,20 @@ namespace EvroFen.Helpers.Converters
 {
     public class MailBodyThemeConverter : IValueConverter
     {
-        // Default background color for emails (e.g., for all emails)
-        private static readonly string DefaultBackgroundColor = "#FFF0F8FF"; // Alice Blue
-
-        // Alternate background color for emails (e.g., for the second email in each group)
-        private static readonly string GroupBackgroundColor = "#FFE0FFFF"; // Light Cyan
+        // Colours the body takes in the dark theme
+        private static readonly string DarkBackgroundColor = "#FF1F1F1F";
+        private static readonly string DarkForegroundColor = "#FFFFFFFF";
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Determine background color based on index in parameter
-            if (parameter is int indexInGroup)
+            // The message body, rewritten for the dark theme when it is active
+            if (value is string body && !string.IsNullOrEmpty(body) &&
+                Application.Current?.ActualThemeVariant == ThemeVariant.Dark)
             {
-                return indexInGroup % 2 == 0 ? DefaultBackgroundColor : GroupBackgroundColor;
+                return ThemeHelper.ConvertToDarkTheme(body, DarkBackgroundColor, DarkForegroundColor);
             }
 
-            // Default background color if no group parameter is provided
-            return DefaultBackgroundColor;
+            return value;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

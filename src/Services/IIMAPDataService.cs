@@ -1,0 +1,6 @@
+namespace EvroFen.Services
+{
+    public interface IIMAPDataService
+    {
+    }
+}
