@@ -6,7 +6,7 @@ using System.Windows.Input;
 namespace EvroFen.Controls
 {
     // Runs Command when the list is scrolled to the bottom
-    public class ScrollBottomBehavior : Behavior<ListBox>
+    public class ScrollBottomBehavior : StyledElementBehavior<ListBox>
     {
         public static readonly StyledProperty<ICommand> CommandProperty =
             AvaloniaProperty.Register<ScrollBottomBehavior, ICommand>(nameof(Command));
