@@ -1,5 +1,7 @@
 using System.Runtime.CompilerServices;
 using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Platform;
 using Avalonia.Headless;
 using EvroFen;
 using Xunit;
@@ -22,5 +24,10 @@ public static class TestApp
     }
 
     public static AppBuilder BuildAvaloniaApp() =>
-        AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions())
+            .With<IStorageProviderFactory>(new PickerStub());
+
+    // The app reaches the file pickers through App.TopLevel, which only the desktop start sets
+    public static void UseTopLevel(TopLevel topLevel) =>
+        typeof(App).GetProperty(nameof(App.TopLevel))!.SetValue(null, topLevel);
 }
