@@ -62,7 +62,8 @@ namespace EvroFen.Models
             }
         }
 
-        public required bool HasAttachment { get; set; }
+        private bool _hasAttachment;
+        public required bool HasAttachment { get => _hasAttachment; set => SetProperty(ref _hasAttachment, value); }
         public required bool IsRead { get; set; }
         public SolidColorBrush RandomColor { get; set; }
         public DateTime DateTime { get; set; }

@@ -265,7 +265,6 @@ public partial class MainViewModel : ViewModelBase
                 LoadIndex = 0;
                 PageOffset = 0;
                 FilteredMessages.Clear();
-                await LoadMoreCommand(null);
             }
         }
     }

@@ -8,6 +8,7 @@ using Xunit;
 
 [assembly: AvaloniaTestApplication(typeof(NordeLix.Tests.TestApp))]
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 
 namespace NordeLix.Tests;
 

@@ -10,13 +10,13 @@ namespace NordeLix.Tests;
 public static class Ui
 {
     // Runs the UI thread until the condition holds, or fails after the timeout
-    public static void WaitFor(Func<bool> condition, int seconds = 20)
+    public static void WaitFor(Func<bool> condition, int seconds = 20, [System.Runtime.CompilerServices.CallerArgumentExpression(nameof(condition))] string what = null)
     {
         var until = DateTime.UtcNow.AddSeconds(seconds);
         while (!condition())
         {
             if (DateTime.UtcNow > until)
-                throw new TimeoutException("condition not met in time");
+                throw new TimeoutException("not met in time: " + what);
             Dispatcher.UIThread.RunJobs();
             AvaloniaHeadlessPlatform.ForceRenderTimerTick();
             Thread.Sleep(10);
