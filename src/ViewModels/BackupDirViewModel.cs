@@ -28,6 +28,7 @@ namespace EvroFen.ViewModels
 
             // Get owner window
             var window = (Avalonia.Application.Current.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow;
+            window ??= App.TopLevel as Window; // the window the app keeps for its pickers, where there's no desktop main window
 
             var result = await folderDialog.ShowAsync(window);
             if (!string.IsNullOrWhiteSpace(result))

@@ -22,6 +22,9 @@ namespace EvroFen.ViewModels
 
         public List<string> FormatType { get; set; }
 
+        // The accounts to back up, one row each: the main view's recent accounts
+        public IEnumerable<EvroFen.Services.Account> Accounts { get; set; }
+
         public BackupMultipleViewModel()
         {
             FormatType = new List<string> { "PST", "OST" };

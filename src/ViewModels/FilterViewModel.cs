@@ -77,6 +77,7 @@ namespace EvroFen.ViewModels
             };
 
             var mainWindow = (Avalonia.Application.Current?.ApplicationLifetime as Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime)?.MainWindow;
+            mainWindow ??= App.TopLevel as Avalonia.Controls.Window; // the window the app keeps for its pickers, where there's no desktop main window
             if (mainWindow == null) return;
 
             string result = await dialog.ShowAsync(mainWindow);

@@ -10,7 +10,6 @@ namespace EvroFen.Views
         public BackupDirectory()
         {
             InitializeComponent();
-            DataContext = new BackupDirViewModel();
         }
     }
 }

@@ -9,6 +9,5 @@ public partial class FilterWindow : UserControl
     public FilterWindow()
     {
         InitializeComponent();
-        DataContext = new FilterViewModel();
     }
 }

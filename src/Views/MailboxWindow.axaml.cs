@@ -8,7 +8,6 @@ namespace EvroFen.Views
         public MailboxWindow()
         {
             InitializeComponent();
-            DataContext = new MailboxViewModel();
         }
     }
 }

@@ -650,12 +650,14 @@ namespace EvroFen.Views
         private async void BackupMultipleAccountButton_Click(object? sender, RoutedEventArgs e)
         {
             BackupMultipleWindow backupMultipleWindow = new BackupMultipleWindow();
+            backupMultipleWindow.DataContext = new BackupMultipleViewModel { Accounts = (DataContext as MainViewModel)?.RecentAccounts };
             await backupMultipleWindow.ShowDialog(this.VisualRoot as Window);
         }
 
         private async void BackupButton_Click(object? sender, RoutedEventArgs e)
         {
             WizardWindow backbackupWindow = new WizardWindow();
+            backbackupWindow.DataContext = new WizardViewModel();
             await backbackupWindow.ShowDialog(this.VisualRoot as Window);
         }
     }

@@ -9,7 +9,6 @@ namespace EvroFen.Views
         public OtherSettings()
         {
             InitializeComponent();
-            DataContext = new OtherSettingsViewModel();
         }
     }
 }
