@@ -161,7 +161,7 @@ public partial class ProgressWindow : Window
         {
             try
             {
-                if (itemCount > 0)
+                if (node.IsChecked && itemCount > 0)
                 {
                     token.ThrowIfCancellationRequested();
 
@@ -552,7 +552,7 @@ public partial class ProgressWindow : Window
                     }
 
                 }
-                catch (Exception) { }
+                catch (Exception ex) when (ex is not OperationCanceledException) { }
             });
         }
     }
@@ -636,7 +636,7 @@ public partial class ProgressWindow : Window
         int failed = 0;
         await Task.Run(async () =>
         {
-            if (node.IsChecked)
+            if (IsNodeChecked(node))
             {
                 try
                 {
@@ -645,9 +645,9 @@ public partial class ProgressWindow : Window
                     int itemCount = imapFolderInfo.TotalMessageCount;
 
                     string mboxFile = Path.Combine(parentFolder, node.Name + ".mbox");
-                    using (var writer = new MboxrdStorageWriter(mboxFile, false))
+                    using (var writer = node.IsChecked ? new MboxrdStorageWriter(mboxFile, false) : null)
                     {
-                        if (itemCount > 0)
+                        if (node.IsChecked && itemCount > 0)
                         {
                             token.ThrowIfCancellationRequested();
 
@@ -768,7 +768,7 @@ public partial class ProgressWindow : Window
                         using StreamWriter sw1 = new StreamWriter(LogFilePath, true);
                         sw1.WriteLine(DateTime.Now.ToString() + "::  Folder : " + node.Name + ", Items: Exported Successfuly = " + msgCount + ", Skipped = " + skipped + ", Failed = " + failed);
                     }
-                    if (node.Nodes.Any(n => n.IsChecked))
+                    if (node.Nodes.Any(IsNodeChecked))
                     {
                         string sbdFolder = Path.Combine(parentFolder, node.Name + ".sbd");
                         Directory.CreateDirectory(sbdFolder);
@@ -1013,8 +1013,8 @@ public partial class ProgressWindow : Window
             case "Subject+Date(DD-MM-YYYY)":
                         filePath = Path.Combine(folderPath, $"{fileName} ({message.DeliveryTime:dd-MM-yyyy}).{extension}");
                     break;
-            case "Date(DD-MM-YYYY)+Subject":
-                        filePath = Path.Combine(folderPath, $"({message.DeliveryTime:dd-MM-yyyy}) {fileName}.{extension}");
+            case "Date(YYYY-MM-DD)+Subject":
+                        filePath = Path.Combine(folderPath, $"({message.DeliveryTime:yyyy-MM-dd}) {fileName}.{extension}");
                         break;
             case "From+Subject+Date(DD-MM-YYYY)":
                 filePath = Path.Combine(folderPath, $"{senderEmail} {fileName} ({message.DeliveryTime:dd-MM-yyyy}).{extension}");

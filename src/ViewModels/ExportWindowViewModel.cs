@@ -9,7 +9,7 @@ using System.Linq;
 
 namespace EvroFen.ViewModels
 {
-    internal partial class ExportWindowViewModel : ViewModelBase
+    public partial class ExportWindowViewModel : ViewModelBase
     {
         public ObservableCollection<string> BatchSize { get; set; }
         public ObservableCollection<TreeNode> Nodes { get; set; }

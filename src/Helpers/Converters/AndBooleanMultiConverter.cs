@@ -2,6 +2,7 @@ using Avalonia.Data.Converters;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 
 
 namespace EvroFen.Helpers.Converters
@@ -10,10 +11,10 @@ namespace EvroFen.Helpers.Converters
     {
         public object Convert(IList<object?> values, Type? targetType, object? parameter, CultureInfo culture)
         {
-            if(values is null|| values.Count!=2)
+            if(values is null|| values.Count==0)
                 return false;
 
-            return (values[0] is true && values[1] is true);
+            return values.All(value => value is true);
         }
     }
 }
