@@ -17,7 +17,7 @@ namespace EvroFen.Views
         private MenuItem BuildUserMenuItem()
         {
             var menuItem = new MenuItem();
-            // The ! indexer binds the menu entry's header to the item's Header property, so the
+            // The ! indexer binds the menu entry's header to the account's Username, so the
             // label follows that value.
             menuItem[!HeaderedSelectingItemsControl.HeaderProperty] = new Binding("Username");
             menuItem.Click += Username_Click;
@@ -36,7 +36,7 @@ namespace EvroFen.Views
             };
 
             var icon = new PathIcon { Width = 16d };
-            // Icon supplies the path geometry, and HasIcon hides the fixed 16-wide icon when
+            // Icon supplies the path geometry, and IsIconVisible hides the fixed 16-wide icon when
             // false, so the title starts at the left edge.
             icon[!PathIcon.DataProperty] = new Binding("Icon");
             icon[!IsVisibleProperty] = new Binding("IsIconVisible");
@@ -52,7 +52,7 @@ namespace EvroFen.Views
                 VerticalAlignment = VerticalAlignment.Center
             };
             description[!TextBlock.TextProperty] = new Binding("Count");
-            // HasDescription hides the dimmed text when false, so a row without a description
+            // IsCountVisible hides the dimmed text when false, so a row without a description
             // shows only the title.
             description[!IsVisibleProperty] = new Binding("IsCountVisible");
             panel.Children.Add(description);
