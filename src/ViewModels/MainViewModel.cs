@@ -176,14 +176,16 @@ public partial class MainViewModel : ViewModelBase
         if (SelectedNode == null || string.IsNullOrEmpty(SelectedNode.EntryIdString) || LoadIndex >= SelectedNode.Count || ImapClient == null)
             return;
 
+        // A newer folder selection replaces Token: this load keeps checking its own
+        var token = Token;
         try
         {
-            Token.ThrowIfCancellationRequested();
+            token.ThrowIfCancellationRequested();
             IsLoading = true;
 
             await Task.Run(async () =>
             {
-                Token.ThrowIfCancellationRequested();
+                token.ThrowIfCancellationRequested();
 
                 // Explicitly reselect folder to recalibrate
                 await ImapClient.SelectFolderAsync(SelectedNode.EntryIdString);
@@ -192,24 +194,24 @@ public partial class MainViewModel : ViewModelBase
                 var loadCount = Math.Min(20, Math.Min(totalCount - LoadIndex, totalCount));
 
 
-                Token.ThrowIfCancellationRequested();
+                token.ThrowIfCancellationRequested();
 
                 PageSettings pageSettings = new PageSettings();
                 ImapPageInfo pageInfo = ImapClient.ListMessagesByPage(20, PageOffset, pageSettings);
 
                 ImapMessageInfoCollection messageInfos = pageInfo.Items;
-                Token.ThrowIfCancellationRequested();
+                token.ThrowIfCancellationRequested();
                 if (loadCount > 0 && pageInfo.Items.Count > 0)
                 {
                     foreach (var message in messageInfos)
                     {
                         try
                         {
-                            Token.ThrowIfCancellationRequested();
+                            token.ThrowIfCancellationRequested();
                             await Dispatcher.UIThread.InvokeAsync(async () =>
                             {
                                 // Check folder again before adding
-                                if (!Token.IsCancellationRequested && ImapClient.CurrentFolder.Name == SelectedNode.EntryIdString)
+                                if (!token.IsCancellationRequested && ImapClient.CurrentFolder.Name == SelectedNode.EntryIdString)
                                 {
                                     FilteredMessages.Add(await MessageInfo.FromImapMessageInfoAsync(message, ColorMapper));
                                 }
@@ -222,13 +224,13 @@ public partial class MainViewModel : ViewModelBase
                     }
 
                     // Update LoadIndex only if cancellation wasn’t requested
-                    if (!Token.IsCancellationRequested)
+                    if (!token.IsCancellationRequested)
                     {
                         LoadIndex += loadCount;
                         PageOffset++;
                     }
                 }
-            }, Token);
+            }, token);
         }
         catch (OperationCanceledException)
         {

@@ -180,9 +180,11 @@ namespace EvroFen.Views
                     viewModel.Messages.Clear();
                     viewModel.FilteredMessages.Clear();
 
+                    var token = viewModel.Token;
                     try
                     {
                         await viewModel.LoadMoreCommand(sender);
+                        token.ThrowIfCancellationRequested();
                         if (viewModel.LoadIndex <= 20 && viewModel.FilteredMessages.Count > 0)
                         {
                             viewModel.SelectedMessage = viewModel.FilteredMessages[0];
