@@ -67,8 +67,7 @@ public class MainViewTests(ReaderMailbox mailbox) : IClassFixture<ReaderMailbox>
         Ui.WaitFor(() => tree.IsCompleted);
         model.ImapClient = App.ImapClient;
         var populated = model.PopulateTree(tree.Result);
-        try { Ui.WaitFor(() => populated.IsCompleted && !model.IsLoading && model.FilteredMessages.Count == 20); }
-        catch (TimeoutException) { throw new Exception($"DEBUG {populated.Status} {populated.Exception} loading={model.IsLoading} count={model.FilteredMessages.Count} sel={model.SelectedNode?.Name} {string.Join(",", model.FilteredMessages.Select(m => m.Subject))}"); }
+        Ui.WaitFor(() => populated.IsCompleted && !model.IsLoading && model.FilteredMessages.Count == 20);
         return (window, view, model);
     }
 
