@@ -65,7 +65,8 @@ namespace EvroFen.Models
         private bool _hasAttachment;
         public required bool HasAttachment { get => _hasAttachment; set => SetProperty(ref _hasAttachment, value); }
         public required bool IsRead { get; set; }
-        public SolidColorBrush RandomColor { get; set; }
+        private SolidColorBrush _randomColor;
+        public SolidColorBrush RandomColor { get => _randomColor; set => SetProperty(ref _randomColor, value); }
         public DateTime DateTime { get; set; }
 
         public string Initials => GetInitials(SenderName);

@@ -138,7 +138,7 @@ public partial class MainViewModel : ViewModelBase
         // Refresh message colors and body with new theme
         Dispatcher.UIThread.Post(() =>
         {
-            foreach (var message in Messages)
+            foreach (var message in FilteredMessages)
             {
                 // Reassign color for each message based on updated theme
                 message.RandomColor = _colorMapper.GetColorForEmail(message.SenderEmail);

@@ -218,8 +218,7 @@ namespace EvroFen.Views
                     viewModel.Attachments.Clear();
                     viewModel.SelectedMessage = (MessageInfo?)ListView.SelectedItem;
 
-                    if (viewModel.SelectedMessage != null &&
-                        string.IsNullOrEmpty(viewModel.SelectedMessage.TrimmedBody))
+                    if (viewModel.SelectedMessage != null)
                     {
                         viewModel.Token.ThrowIfCancellationRequested();
                         MapiMessage? message = null;

@@ -20,11 +20,11 @@ using Xunit;
 
 namespace NordeLix.Tests;
 
-// One account on the local dovecot: INBOX with 45 messages (the first one HTML with a PDF attached) and a subfolder
+// One account on the local dovecot: INBOX with 45 messages (the first one HTML with a 3 KB PDF and a 40 KB text attached) and a subfolder
 public sealed class ReaderMailbox : IDisposable
 {
     public readonly Dovecot Server = new();
-    public static readonly byte[] Report = Enumerable.Range(0, 3000).Select(i => (byte)(i * 7)).ToArray();
+    public static readonly byte[] Report = Enumerable.Range(0, 3072).Select(i => (byte)(i * 7)).ToArray();
 
     public ReaderMailbox()
     {
@@ -39,6 +39,7 @@ public sealed class ReaderMailbox : IDisposable
             {
                 body.HtmlBody = "<p>The <b>quarterly</b> report</p>";
                 body.Attachments.Add("report.pdf", Report, new ContentType("application", "pdf"));
+                body.Attachments.Add("notes.txt", new byte[40960], new ContentType("text", "plain"));
             }
             message.Body = body.ToMessageBody();
             Server.Append("reader@example.test", "INBOX", message);
@@ -76,7 +77,7 @@ public class MainViewTests(ReaderMailbox mailbox) : IClassFixture<ReaderMailbox>
             .Invoke(view, [new MenuItem { CommandParameter = parameter }, new RoutedEventArgs()]);
 
     private static void SelectFirstMessage(MainViewModel model) =>
-        Ui.WaitFor(() => model.SelectedMessage?.Subject == "Message 01" && model.Attachments.Count == 1);
+        Ui.WaitFor(() => model.SelectedMessage?.Subject == "Message 01" && model.Attachments.Count == 2);
 
     [AvaloniaFact]
     public void SelectingAFolderListsTwentyMessagesAndScrollingListsTheRestOnce()
@@ -108,15 +109,22 @@ public class MainViewTests(ReaderMailbox mailbox) : IClassFixture<ReaderMailbox>
         Ui.WaitFor(() => preview.HtmlContent == "<p>The <b>quarterly</b> report</p>");
         Assert.Equal("Sender 01 <s01@example.test>", model.SelectedMessage.DisplayFrom);
         Assert.Equal("2 Jan 2024", model.SelectedMessage.Date);
-        Assert.Equal("report.pdf", Assert.Single(model.Attachments).LongFileName);
-        Ui.WaitFor(() => view.GetVisualDescendants().OfType<TextBlock>().Any(t => t.Text == "report.pdf"));
+        Assert.Equal(["report.pdf", "notes.txt"], model.Attachments.Select(a => a.LongFileName));
+        string[] cards = ["report.pdf", "3 KB", "notes.txt", "40 KB"];
+        Ui.WaitFor(() => cards.All(text => view.GetVisualDescendants().OfType<TextBlock>().Any(t => t.Text == text)));
 
-        // Without HTML the text body shows; in the dark theme the body is re-coloured
-        Ui.Find<ListBox>(view, "ListView").SelectedIndex = 1;
-        Ui.WaitFor(() => preview.HtmlContent?.Contains("Plain body 02") == true);
+        // Without HTML the text body shows; in the dark theme the body and the avatars are re-coloured,
+        // and a second reading shows the attachments again
+        var list = Ui.Find<ListBox>(view, "ListView");
+        var avatar = list.GetVisualDescendants().OfType<Border>().First(b => b.Child is TextBlock t && t.Text == model.FilteredMessages[0].Initials);
+        var lightBrush = avatar.Background;
+        list.SelectedIndex = 1;
+        Ui.WaitFor(() => preview.HtmlContent?.Contains("Plain body 02") == true && model.Attachments.Count == 0);
         Application.Current!.RequestedThemeVariant = ThemeVariant.Dark;
-        Ui.Find<ListBox>(view, "ListView").SelectedIndex = 0;
+        Ui.WaitFor(() => avatar.Background != lightBrush);
+        list.SelectedIndex = 0;
         Ui.WaitFor(() => preview.HtmlContent?.Contains("quarterly") == true && preview.HtmlContent.Contains("background-color"));
+        Ui.WaitFor(() => cards.All(text => view.GetVisualDescendants().OfType<TextBlock>().Any(t => t.Text == text)));
         Application.Current.RequestedThemeVariant = ThemeVariant.Default;
         window.Close();
     }

@@ -1,3 +1,4 @@
+using Aspose.Email.Mapi;
 using Avalonia.Data.Converters;
 using System;
 using System.Globalization;
@@ -9,7 +10,13 @@ namespace EvroFen.Helpers.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value is string tooltipText)
+            if (value is MapiAttachment attachment)
+            {
+                using var stream = new MemoryStream();
+                attachment.Save(stream);
+                return Convert(stream.Length / 1024m, targetType, parameter, culture);
+            }
+            else if (value is string tooltipText)
             {
                 // Extract size from Tooltip (e.g., "Size: 249_KB" → "249")
                 var sizeMatch = Regex.Match(tooltipText, @"Size:\s*([\d.]+)_KB");
