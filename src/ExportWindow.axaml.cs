@@ -59,7 +59,7 @@ namespace EvroFen
                 {
                     await Views.MessageBox.ShowAsync(VisualRoot as Window, "Your data has been exported successfully at the specified location inside the folder named 'NordeLix'.", "Success");
                 }
-                else if(progressExportWindow.Result == Helpers.Enums.DialogResult.Error)
+                else if(progressExportWindow.Result == Helpers.Enums.DialogResult.Cancel)
                 {
                     await Views.MessageBox.ShowAsync(VisualRoot as Window, "Process cancelled by user.", "Message");
                 }

@@ -92,7 +92,7 @@ namespace EvroFen
                         }
                         else
                         {
-                            await Task.Run(async () =>
+                            await Dispatcher.UIThread.InvokeAsync(async () =>
                             {
                                 viewModel.IsLoading = false;
                                 await MessageBox.ShowAsync(

@@ -43,6 +43,7 @@ public partial class ProgressWindow : Window
             cts.Cancel();
             viewModel.IsCancelled = true;
             Error = "Process canceled by the user.";
+            Result = DialogResult.Cancel;
             Close();
         }
     }
@@ -103,6 +104,11 @@ public partial class ProgressWindow : Window
             {
                 sw.WriteLine(DateTime.Now.ToString() + ":: [ Cancelled By User! ]");
             }
+            Result = DialogResult.Cancel;
+        }
+        catch (Exception ex)
+        {
+            Error = ex.Message;
             Result = DialogResult.Error;
         }
         viewModel.IsRunning = false;
@@ -175,7 +181,7 @@ public partial class ProgressWindow : Window
                     {
                         var builder = new Aspose.Email.Clients.Imap.ImapQueryBuilder();
                         var startDate = viewModel.StartDate.Value.Date;
-                        var endDate = viewModel.EndDate.Value.Date;
+                        var endDate = viewModel.EndDate.Value.Date.AddDays(1);
 
                         if (node.Name.Contains("Sent", StringComparison.OrdinalIgnoreCase))
                         {
@@ -414,7 +420,7 @@ public partial class ProgressWindow : Window
                             {
                                 var builder = new Aspose.Email.Clients.Imap.ImapQueryBuilder();
                                 var startDate = viewModel.StartDate.Value.Date;
-                                var endDate = viewModel.EndDate.Value.Date;
+                                var endDate = viewModel.EndDate.Value.Date.AddDays(1);
 
                                 if (node.Name.Contains("Sent", StringComparison.OrdinalIgnoreCase))
                                 {
@@ -662,7 +668,7 @@ public partial class ProgressWindow : Window
                             {
                                 var builder = new Aspose.Email.Clients.Imap.ImapQueryBuilder();
                                 var startDate = viewModel.StartDate.Value.Date;
-                                var endDate = viewModel.EndDate.Value.Date;
+                                var endDate = viewModel.EndDate.Value.Date.AddDays(1);
 
                                 if (node.Name.Contains("Sent", StringComparison.OrdinalIgnoreCase))
                                 {
@@ -824,7 +830,7 @@ public partial class ProgressWindow : Window
                         {
                             var builder = new Aspose.Email.Clients.Imap.ImapQueryBuilder();
                             var startDate = viewModel.StartDate.Value.Date;
-                            var endDate = viewModel.EndDate.Value.Date;
+                            var endDate = viewModel.EndDate.Value.Date.AddDays(1);
 
                             if (node.Name.Contains("Sent", StringComparison.OrdinalIgnoreCase))
                             {

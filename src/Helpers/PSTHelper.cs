@@ -114,7 +114,8 @@ namespace EvroFen.Helpers
 
                 foreach (MapiMessage message in allMessages)
                 {
-                    var msg = (MapiCalendar)message.ToMapiMessageItem();
+                    if (message.ToMapiMessageItem() is not MapiCalendar msg)
+                        continue;
                     string dateKey = msg.StartDate.ToString("d-MM-yy");
                     if (!calendarItems.ContainsKey(dateKey))
                     {

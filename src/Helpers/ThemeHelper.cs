@@ -76,7 +76,8 @@ namespace EvroFen.Helpers
             else if (hasHtmlTag && !hasBodyTag)
             {
                 // <html> is present but <body> is missing
-                return Regex.Replace(html, @"(<html[^>]*>\s*(?:<head>.*?</head>)?\s*)", "$1<body>") + "</body>";
+                html = Regex.Replace(html, @"(<html[^>]*>\s*(?:<head[^>]*>.*?</head>)?\s*)", "$1<body>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                return Regex.IsMatch(html, @"</html>\s*$", RegexOptions.IgnoreCase) ? Regex.Replace(html, @"</html>\s*$", "</body></html>", RegexOptions.IgnoreCase) : html + "</body>";
             }
 
             return html;
@@ -96,7 +97,7 @@ namespace EvroFen.Helpers
             // Define the regex pattern based on whether it's a background or text color
             string pattern = isBackground
                 ? $@"(background(?:-color)?\s*:\s*)({oldColor})"
-                : $@"(color\s*:\s*)({oldColor})";
+                : $@"(?<![\w-])(color\s*:\s*)({oldColor})";
 
             // Replace the color while preserving the CSS property and any !important flags
             return Regex.Replace(html, pattern, match =>
@@ -146,7 +147,7 @@ namespace EvroFen.Helpers
             {
                 string attributes = m.Groups[1].Value;
 
-                if (!attributes.Contains("style"))
+                if (!Regex.IsMatch(attributes, @"(?<![\w-])style\s*=\s*"""))
                 {
                     // If there's no style attribute, add one with the new color
                     attributes += $" style=\"color: {foregroundColor} !important;\"";
@@ -154,7 +155,7 @@ namespace EvroFen.Helpers
                 else
                 {
                     // Modify the existing style attribute to set the color without affecting other properties
-                    attributes = Regex.Replace(attributes, @"(style\s*=\s*""[^""]*)""", $"$1; color: {foregroundColor} !important;\"");
+                    attributes = Regex.Replace(attributes, @"((?<![\w-])style\s*=\s*""[^""]*)""", $"$1; color: {foregroundColor} !important;\"");
                 }
 
                 return $"<a {attributes}>";

@@ -47,7 +47,7 @@ namespace EvroFen.Services
         {
             try
             {
-                var filePath = Path.Combine(_settingsFolderPath, userName + ".json");
+                var filePath = Path.Combine(_settingsFolderPath, string.Join("_", userName.Split(Path.GetInvalidFileNameChars())) + ".json");
                 if (File.Exists(filePath))
                 {
                     var json = File.ReadAllText(filePath);
@@ -81,7 +81,7 @@ namespace EvroFen.Services
             try
             {
                 Directory.CreateDirectory(_settingsFolderPath);
-                var filePath = Path.Combine(_settingsFolderPath, username + ".json");
+                var filePath = Path.Combine(_settingsFolderPath, string.Join("_", username.Split(Path.GetInvalidFileNameChars())) + ".json");
                 var json = JsonSerializer.Serialize(treeNode, new JsonSerializerOptions
                 {
                     WriteIndented = true
@@ -142,8 +142,9 @@ namespace EvroFen.Services
 
         public Task SaveRecentAccountsAsync(List<Account> recentAccounts)
         {
+            var accounts = recentAccounts.ToList();
             _settings.RecentAccounts.Clear();
-            _settings.RecentAccounts.AddRange(recentAccounts);
+            _settings.RecentAccounts.AddRange(accounts);
             while (_settings.RecentAccounts.Count > MAX_RECENT_ACCOUNTS)
                 _settings.RecentAccounts.RemoveAt(_settings.RecentAccounts.Count - 1);
             SaveSettings();

@@ -35,7 +35,9 @@ namespace EvroFen.ViewModels
         public async void DestinationPathFolder()
         {
             var dialog = new OpenFolderDialog();
-            var result = await dialog.ShowAsync(new Window());
+            var owner = new Window();
+            var result = await dialog.ShowAsync(owner);
+            owner.Close();
 
             if (!string.IsNullOrEmpty(result))
             {

@@ -134,10 +134,10 @@ public partial class AddEmailAccountWindow : Window
                         await MessageBox.ShowAsync((Window)VisualRoot, "Please check your username / password. If it is Correct then check the settings that need to be enabled", "Message", false, "OK");
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     viewModel.IsLoading = false;
-                    await MessageBox.ShowAsync((Window)VisualRoot, "Please check your username / password. If it is Correct then check the settings that need to be enabled", "Message", false, "OK");
+                    await MessageBox.ShowAsync((Window)VisualRoot, "Please check your username / password. If it is Correct then check the settings that need to be enabled\n" + ex.Message, "Message", false, "OK");
                 }
             }
             catch (Exception)

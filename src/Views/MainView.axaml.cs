@@ -975,6 +975,7 @@ public partial class MainView : UserControl
     /// </summary>
     private static Bitmap LoadImage(string fileName)
     {
-        return new Bitmap(AssetLoader.Open(new Uri("avares://NordeLix IMAP Backup Tool/Assets/Images/" + fileName)));
+        using var stream = AssetLoader.Open(new Uri("avares://NordeLix IMAP Backup Tool/Assets/Images/" + fileName));
+        return new Bitmap(stream);
     }
 }

@@ -231,9 +231,9 @@ namespace EvroFen.Views
                         {
                             
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
-                            
+                            await MessageBox.ShowAsync(VisualExtensions.GetVisualRoot(this) as Window, ex.Message, "Error", false, "OK");
                         }
 
 
@@ -296,9 +296,9 @@ namespace EvroFen.Views
                     await FileHelper.SaveAndOpenAttachment(attachment);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                
+                await MessageBox.ShowAsync(VisualExtensions.GetVisualRoot(this) as Window, ex.Message, "Error", false, "OK");
             }
         }
 
@@ -341,9 +341,9 @@ namespace EvroFen.Views
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                
+                await MessageBox.ShowAsync(VisualExtensions.GetVisualRoot(this) as Window, ex.Message, "Error", false, "OK");
             }
         }
 
@@ -451,9 +451,9 @@ namespace EvroFen.Views
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                
+                await MessageBox.ShowAsync(VisualExtensions.GetVisualRoot(this) as Window, ex.Message, "Error", false, "OK");
             }
         }
 

@@ -192,6 +192,14 @@ public class AccountTests(AccountServer server) : IClassFixture<AccountServer>, 
         flyout.ShowAt(AddAccountButton(view));
         var recent = flyout.Items.OfType<MenuItem>().First();
         Assert.Equal([AccountServer.Alice, AccountServer.Bob], recent.Items.OfType<MenuItem>().Select(i => i.Header));
+
+        // A saved password that the server no longer takes is reported, and the account is not opened
+        CredentialHelper.SaveCredential(AccountServer.Bob, "changed");
+        Click(recent.Items.OfType<MenuItem>().Last());
+        Assert.Contains("Please check your username / password", Ui.AnswerMessageBox(window));
+        Assert.Empty(model.Nodes);
+
+        CredentialHelper.SaveCredential(AccountServer.Bob, AccountServer.Password);
         Click(recent.Items.OfType<MenuItem>().Last());
         flyout.Hide();
 

@@ -184,6 +184,11 @@ public class ExportTests : IClassFixture<ExportAccount>, IDisposable
         Assert.Equal("Please select a valid date range to filter messages by date.", Export());
 
         Assert.False(Directory.Exists(Exported));
+
+        // An export that fails shows its error: here a file stands where the NordeLix folder goes
+        window.GetLogicalDescendants().OfType<CheckBox>().Single(c => c.Name == "DateFilter").IsChecked = false;
+        File.WriteAllText(Exported, "");
+        Assert.Contains("already exists", Export());
     }
 
     // INBOX is checked (its subfolder with it), Sent is not, and of Projects only its subfolder Reports.
@@ -374,12 +379,12 @@ public class ExportTests : IClassFixture<ExportAccount>, IDisposable
         Node("Sent").IsChecked = true;
         ChooseFormat("eml");
         ChooseDestination();
-        SetDates(new DateTimeOffset(2024, 2, 1, 0, 0, 0, TimeSpan.Zero), new DateTimeOffset(2024, 4, 1, 0, 0, 0, TimeSpan.Zero));
+        SetDates(new DateTimeOffset(2024, 2, 1, 0, 0, 0, TimeSpan.Zero), new DateTimeOffset(2024, 3, 15, 0, 0, 0, TimeSpan.Zero));
 
         Assert.Contains("exported successfully", Export());
 
         string[] Subjects(string folder) => Directory.GetFiles(Path.Combine(AccountFolder, folder)).Select(f => MimeMessage.Load(f).Subject).Order().ToArray();
-        // delivered in February and March
+        // delivered in February and March, up to and with the end day
         Assert.Equal(Enumerable.Range(6, 10).Select(ExportAccount.InboxSubject), Subjects("INBOX"));
         Assert.Equal(["Sub message 1"], Subjects("INBOX/Sub"));
         // Sent goes by the date it was sent, not the date it was stored
@@ -432,9 +437,10 @@ public class ExportTests : IClassFixture<ExportAccount>, IDisposable
     }
 
     [AvaloniaTheory]
-    [InlineData("eml")]
-    [InlineData("pst")]
-    public void AbortStopsTheExportWithTheCancelMessage(string format)
+    [InlineData("eml", false)]
+    [InlineData("pst", false)]
+    [InlineData("eml", true)]
+    public void AbortStopsTheExportWithTheCancelMessage(string format, bool closeButton)
     {
         OpenExportWindow();
         Node("INBOX").IsChecked = true;
@@ -446,8 +452,11 @@ public class ExportTests : IClassFixture<ExportAccount>, IDisposable
         var progress = Ui.WaitForWindow<ProgressWindow>(window);
         var progressModel = (ExportProgressViewModel)progress.DataContext!;
         Ui.WaitFor(() => progressModel.ProgressValue >= 3);
-        var abort = progress.GetLogicalDescendants().OfType<Button>().Single(b => b.Content as string == "Abort");
+        // Abort, or the title bar's close button after its confirmation
+        var abort = progress.GetLogicalDescendants().OfType<Button>().Single(b => closeButton ? b.Content is PathIcon : b.Content as string == "Abort");
         abort.RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(Button.ClickEvent));
+        if (closeButton)
+            Assert.StartsWith("Are you sure", Ui.AnswerMessageBox(window));
 
         Assert.Equal("Process cancelled by user.", Ui.AnswerMessageBox(window, seconds: 60).Split('\n')[0]);
         Assert.True(progressModel.IsCancelled);
@@ -455,7 +464,7 @@ public class ExportTests : IClassFixture<ExportAccount>, IDisposable
             ? Directory.GetFiles(Path.Combine(AccountFolder, "INBOX")).Length
             : PstCount(Assert.Single(Directory.GetFiles(Exported, "*.pst")));
         Assert.InRange(written, 3, 24);
-        Assert.Contains("Cancelled By User!", Log());
+        Ui.WaitFor(() => Log().Contains("Cancelled By User!"));
         Assert.DoesNotContain("Export Completed!", Log());
     }
 

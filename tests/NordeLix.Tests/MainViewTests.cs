@@ -25,6 +25,7 @@ public sealed class ReaderMailbox : IDisposable
 {
     public readonly Dovecot Server = new();
     public static readonly byte[] Report = Enumerable.Range(0, 3072).Select(i => (byte)(i * 7)).ToArray();
+    public const string Html = "<p style=\"background-color: #333333\">The <b>quarterly</b> report</p>";
 
     public ReaderMailbox()
     {
@@ -37,7 +38,7 @@ public sealed class ReaderMailbox : IDisposable
             var body = new BodyBuilder { TextBody = $"Plain body {i:00}" };
             if (i == 1)
             {
-                body.HtmlBody = "<p>The <b>quarterly</b> report</p>";
+                body.HtmlBody = Html;
                 body.Attachments.Add("report.pdf", Report, new ContentType("application", "pdf"));
                 body.Attachments.Add("notes.txt", new byte[40960], new ContentType("text", "plain"));
             }
@@ -106,7 +107,7 @@ public class MainViewTests(ReaderMailbox mailbox) : IClassFixture<ReaderMailbox>
         var (window, view, model) = OpenAccount();
         SelectFirstMessage(model);
         var preview = view.GetLogicalDescendants().OfType<WebView>().First();
-        Ui.WaitFor(() => preview.HtmlContent == "<p>The <b>quarterly</b> report</p>");
+        Ui.WaitFor(() => preview.HtmlContent == ReaderMailbox.Html);
         Assert.Equal("Sender 01 <s01@example.test>", model.SelectedMessage.DisplayFrom);
         Assert.Equal("2 Jan 2024", model.SelectedMessage.Date);
         Assert.Equal(["report.pdf", "notes.txt"], model.Attachments.Select(a => a.LongFileName));
@@ -124,6 +125,7 @@ public class MainViewTests(ReaderMailbox mailbox) : IClassFixture<ReaderMailbox>
         Ui.WaitFor(() => avatar.Background != lightBrush);
         list.SelectedIndex = 0;
         Ui.WaitFor(() => preview.HtmlContent?.Contains("quarterly") == true && preview.HtmlContent.Contains("background-color"));
+        Assert.Contains("style=\"background-color: #333333\"", preview.HtmlContent);
         Ui.WaitFor(() => cards.All(text => view.GetVisualDescendants().OfType<TextBlock>().Any(t => t.Text == text)));
         Application.Current.RequestedThemeVariant = ThemeVariant.Default;
         window.Close();
@@ -174,8 +176,17 @@ public class MainViewTests(ReaderMailbox mailbox) : IClassFixture<ReaderMailbox>
         Assert.Equal(0xE011CFD0u, BitConverter.ToUInt32(File.ReadAllBytes(Path.Combine(folder, "saved.msg")), 0));
         Assert.Equal(0xE011CFD0u, BitConverter.ToUInt32(File.ReadAllBytes(Path.Combine(folder, "saved.oft")), 0));
 
+        // A write that fails, and a message gone from the server since it was listed, are reported
+        PickerStub.NextPath = Path.Combine(folder, "missing", "report.pdf");
+        Invoke(view, "SaveAttachment_Click", model.Attachments[0]);
+        Assert.Contains("missing", Ui.AnswerMessageBox(window));
+        PickerStub.NextPath = Path.Combine(folder, "gone.eml");
+        model.FilteredMessages[1].UniqueId = "9999";
+        Invoke(view, "SaveMessage_Click", model.FilteredMessages[1]);
+        Assert.Contains("9999", Ui.AnswerMessageBox(window));
+
         Invoke(view, "PrintMessage_Click", model.SelectedMessage);
-        Ui.WaitFor(() => model.MailViewer.HtmlContent == "<p>The <b>quarterly</b> report</p>");
+        Ui.WaitFor(() => model.MailViewer.HtmlContent == ReaderMailbox.Html);
         Assert.Empty(window.OwnedWindows);
         window.Close();
     }

@@ -85,7 +85,13 @@ public class WizardTests
         Assert.Same(job.MailboxViewModel, Shown<MailboxWindow>(wizard, _ => true).DataContext);
         Assert.Equal("993", Shown<TextBox>(wizard, b => b.Text == "993").Text);
 
+        // A page shown while invalid holds Next until it becomes valid
+        var pages = wizard.GetLogicalDescendants().OfType<EvroFen.Views.Controls.WizardControl>().Single().Pages;
+        pages[1].IsValid = false;
         Press(Labelled(wizard, "Next"));
+        Assert.False(Labelled(wizard, "Next").IsEffectivelyEnabled);
+        pages[1].IsValid = true;
+        Ui.WaitFor(() => Labelled(wizard, "Next").IsEffectivelyEnabled);
         Assert.Same(job.BackupViewModel, Shown<BackupDirectory>(wizard, _ => true).DataContext);
         Assert.True(Shown<RadioButton>(wizard, r => Equals(r.Content, "PST")).IsChecked);
 

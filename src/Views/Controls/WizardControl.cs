@@ -53,8 +53,13 @@ namespace EvroFen.Views.Controls
             _pages = new ObservableCollection<WizardPage>();
             _currentPageIndex = -1;
 
-            // Subscribe to collection changes
-            _pages.CollectionChanged += (s, e) => UpdateNavigationState();
+            // Subscribe to collection changes, and to the validity of each page added
+            _pages.CollectionChanged += (s, e) =>
+            {
+                foreach (WizardPage page in e.NewItems ?? Array.Empty<WizardPage>())
+                    page.PropertyChanged += (_, args) => { if (args.Property == WizardPage.IsValidProperty) UpdateNavigationState(); };
+                UpdateNavigationState();
+            };
         }
 
         public ObservableCollection<WizardPage> Pages => _pages;
@@ -164,7 +169,7 @@ namespace EvroFen.Views.Controls
         {
             CanGoPrevious = CurrentPageIndex > 0;
             CanGoNext = CurrentPageIndex < Pages.Count - 1;
-            CanFinish = CurrentPageIndex == Pages.Count - 1;
+            CanFinish = Pages.Count > 0 && CurrentPageIndex == Pages.Count - 1;
 
             // If current page is invalid, disable navigation
             if (CurrentPageIndex >= 0 && CurrentPageIndex < Pages.Count)
