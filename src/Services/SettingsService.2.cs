@@ -47,7 +47,7 @@ namespace EvroFen.Services
         {
             try
             {
-                var filePath = Path.Combine(_settingsFolderPath, string.Join("_", userName.Split(Path.GetInvalidFileNameChars())) + ".json");
+                var filePath = TreeFilePath(userName);
                 if (File.Exists(filePath))
                 {
                     var json = File.ReadAllText(filePath);
@@ -59,6 +59,10 @@ namespace EvroFen.Services
             }
             return null;
         }
+
+        // The account's tree cache, named after the account and kept in the settings folder
+        private string TreeFilePath(string username) =>
+            Path.Combine(_settingsFolderPath, string.Join("_", username.Split(Path.GetInvalidFileNameChars())) + ".json");
 
         private void SaveSettings()
         {
@@ -81,7 +85,7 @@ namespace EvroFen.Services
             try
             {
                 Directory.CreateDirectory(_settingsFolderPath);
-                var filePath = Path.Combine(_settingsFolderPath, string.Join("_", username.Split(Path.GetInvalidFileNameChars())) + ".json");
+                var filePath = TreeFilePath(username);
                 var json = JsonSerializer.Serialize(treeNode, new JsonSerializerOptions
                 {
                     WriteIndented = true
