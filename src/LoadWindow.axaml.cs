@@ -22,7 +22,7 @@ namespace EvroFen
         public readonly ISettingsService _settingsService;
         public bool IsCredValid {  get; set; }
         public DialogResult Result { get; set; }
-        public Account _account { get; set; } = new Account();
+        public Account Account { get; set; } = new Account();
         public TreeNode TreeNode { get; set; } = new TreeNode();
 
         // For the XAML loader
@@ -31,17 +31,17 @@ namespace EvroFen
             InitializeComponent();
         }
 
-        public LoadWindow(ISettingsService settingServices, Account account)
+        public LoadWindow(ISettingsService settingsService, Account account)
         {
             DataContext = new LoadWindowViewModel();
-            _settingsService = settingServices;
-            _account = account;
+            _settingsService = settingsService;
+            Account = account;
             InitializeComponent();
         }
 
         private async void Window_Opened(object? sender, EventArgs e)
         {
-            await LoadAccountAsync(_settingsService, _account);
+            await LoadAccountAsync(_settingsService, Account);
         }
 
         public async Task LoadAccountAsync(ISettingsService settingsService, Account account)

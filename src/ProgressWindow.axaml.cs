@@ -216,7 +216,7 @@ public partial class ProgressWindow : Window
                         if (pageInfo.Items.Count == 0) break;
                         // Fetch all messages in one call
                         var messageInfos = pageInfo.Items;
-                        int[] uids = messageInfos.Select(mi => mi.SequenceNumber).ToArray();
+                        int[] sequenceNumbers = messageInfos.Select(mi => mi.SequenceNumber).ToArray();
 
                         await Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(() =>
                         {
@@ -225,7 +225,7 @@ public partial class ProgressWindow : Window
                         });
 
 
-                        var messages = App.ImapClient.FetchMessages(uids);
+                        var messages = App.ImapClient.FetchMessages(sequenceNumbers);
 
                         if (messages.Count > 0)
                         {
@@ -461,7 +461,7 @@ public partial class ProgressWindow : Window
 
                                 // Fetch all messages in one call
                                 var messageInfos = pageInfo.Items;
-                                int[] uids = messageInfos.Select(mi => mi.SequenceNumber).ToArray();
+                                int[] sequenceNumbers = messageInfos.Select(mi => mi.SequenceNumber).ToArray();
 
                                 await Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(() =>
                                 {
@@ -469,7 +469,7 @@ public partial class ProgressWindow : Window
 
                                 });
 
-                                var messages = App.ImapClient.FetchMessages(uids);
+                                var messages = App.ImapClient.FetchMessages(sequenceNumbers);
 
                                 foreach (var message in messages)
                                 {
@@ -703,7 +703,7 @@ public partial class ProgressWindow : Window
                                 token.ThrowIfCancellationRequested();
                                 // Fetch all messages in one call
                                 var messageInfos = pageInfo.Items;
-                                int[] uids = messageInfos.Select(mi => mi.SequenceNumber).ToArray();
+                                int[] sequenceNumbers = messageInfos.Select(mi => mi.SequenceNumber).ToArray();
 
                                 await Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(() =>
                                 {
@@ -711,7 +711,7 @@ public partial class ProgressWindow : Window
 
                                 });
 
-                                var messages = App.ImapClient.FetchMessages(uids);
+                                var messages = App.ImapClient.FetchMessages(sequenceNumbers);
                                 if (messages != null && messages.Count > 0)
                                 {
                                     foreach (var msg in messages)
@@ -864,7 +864,7 @@ public partial class ProgressWindow : Window
                             // Fetch all messages in one call
                             var messageInfos = pageInfo.Items;
 
-                            int[] uids = messageInfos.Select(mi => mi.SequenceNumber).ToArray();
+                            int[] sequenceNumbers = messageInfos.Select(mi => mi.SequenceNumber).ToArray();
                             await Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(() =>
                             {
                                 viewModel.CurrentFolderName = $"{node.Name} ({pageInfo.PageOffset * itemsPerPage + 1} - { pageInfo.PageOffset * itemsPerPage + pageInfo.Items.Count}): Downloading Messages...";
@@ -872,7 +872,7 @@ public partial class ProgressWindow : Window
                             });
 
 
-                            var messages = App.ImapClient.FetchMessages(uids);
+                            var messages = App.ImapClient.FetchMessages(sequenceNumbers);
 
                             if (messages != null && messages.Count > 0)
                             {
@@ -981,9 +981,9 @@ public partial class ProgressWindow : Window
             if (match.Success)
             {
                 spaceSeparator = string.Empty;
-                string g1 = match.Groups[1].Captures[0].Value;
-                fileNumber = int.Parse(g1);
-                name = name.Replace("(" + g1 + ")", "");
+                string number = match.Groups[1].Captures[0].Value;
+                fileNumber = int.Parse(number);
+                name = name.Replace("(" + number + ")", "");
             }
             do
             {

@@ -2,7 +2,7 @@ namespace EvroFen.Services
 {
     public class PSTDataService : IPSTDataService
     {
-        private readonly List<string> TFolders = new()
+        private readonly List<string> SystemFolders = new()
     {
         "Local Failures",
         "Quick Step Settings",
@@ -23,7 +23,7 @@ namespace EvroFen.Services
             using var storage = Aspose.Email.Storage.Pst.PersonalStorage.FromStream(fileStream);
             foreach (var folder in storage.RootFolder.EnumerateFolders())
             {
-                if (!TFolders.Contains(folder.DisplayName))
+                if (!SystemFolders.Contains(folder.DisplayName))
                 {
                     if (folder.ContainerClass == "IPF.Note" || folder.ContainerClass == "IPF.Imap" || folder.ContainerClass == "")
                     {

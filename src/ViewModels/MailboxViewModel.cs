@@ -27,7 +27,7 @@ namespace EvroFen.ViewModels
         public ObservableCollection<MailboxInfo> Mailboxes { get; } = new();
 
         [RelayCommand]
-        public void AddMailboxCommand()
+        public void AddMailbox()
         {
 
             var server = new MailboxInfo

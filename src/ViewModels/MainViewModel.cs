@@ -162,7 +162,7 @@ public partial class MainViewModel : ViewModelBase
     }
 
     [RelayCommand]
-    public async Task ClearFiltersCommand(object sender)
+    public async Task ClearFilters(object sender)
     {
         FilterText = "";
         FilterRead = false;

@@ -9,7 +9,7 @@ namespace EvroFen.ViewModels
     {
         private readonly IPSTDataService _pstDataService;
 
-        private readonly ISettingsService _sttingsService;
+        private readonly ISettingsService _settingsService;
         [ObservableProperty] private string _pstFilePath;
 
         [ObservableProperty] private bool _isDemo;
@@ -20,7 +20,7 @@ namespace EvroFen.ViewModels
         {
             _pstFilePath = "";
             _pstDataService = pstDataService;
-            _sttingsService = settingsService;
+            _settingsService = settingsService;
             MailView = new MainViewModel(pstDataService, settingsService);
         }
     }

@@ -52,8 +52,8 @@ public partial class AddEmailAccountWindow : Window
         if (screen is null)
             return;
 
-        var screenHeight = screen.WorkingArea;
-        var centerY = screenHeight.Y - 100 + (screenHeight.Height - (int)Height) / 2;
+        var workingArea = screen.WorkingArea;
+        var centerY = workingArea.Y - 100 + (workingArea.Height - (int)Height) / 2;
 
         Position = new PixelPoint(Position.X, centerY);
     }

@@ -54,7 +54,7 @@ namespace EvroFen.Views
         {
             InitializeComponent();
 
-            Loaded += async (sender, RoutedEventArgseventArgs) =>
+            Loaded += async (sender, eventArgs) =>
             {
                 if (this.VisualRoot is MainWindow mainWindow)
                 {
@@ -657,9 +657,9 @@ namespace EvroFen.Views
 
         private async void BackupButton_Click(object? sender, RoutedEventArgs e)
         {
-            WizardWindow backbackupWindow = new WizardWindow();
-            backbackupWindow.DataContext = new WizardViewModel();
-            await backbackupWindow.ShowDialog(this.VisualRoot as Window);
+            WizardWindow wizardWindow = new WizardWindow();
+            wizardWindow.DataContext = new WizardViewModel();
+            await wizardWindow.ShowDialog(this.VisualRoot as Window);
         }
     }
 }

@@ -96,11 +96,11 @@ public partial class MainWindow : Window
     {
         // Get the working area of the screen (excluding the taskbar)
         RECT workArea = new RECT();
-        var TopLevel = TryGetPlatformHandle();
-        if (TopLevel != null)
+        var platformHandle = TryGetPlatformHandle();
+        if (platformHandle != null)
         {
             RECT currentWindowPos;
-            GetWindowRect(TopLevel.Handle, out currentWindowPos);
+            GetWindowRect(platformHandle.Handle, out currentWindowPos);
             SystemParametersInfo((uint) SPI_GETWORKAREA, 0, ref workArea, 0);
 
             int screenWidth = workArea.Right - workArea.Left;
@@ -108,7 +108,7 @@ public partial class MainWindow : Window
             int startX = workArea.Left; // Start at the left of the screen
             int startY = workArea.Top;  // Start at the top of the screen
             // Resize and move the window to fit within the screen's working area
-            SetWindowPos(TopLevel.Handle, IntPtr.Zero,
+            SetWindowPos(platformHandle.Handle, IntPtr.Zero,
                 startX, startY, screenWidth, screenHeight,
                 SWP_NOZORDER | SWP_NOACTIVATE);
         }
