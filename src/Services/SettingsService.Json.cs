@@ -68,8 +68,7 @@ namespace EvroFen.Services
         {
             try
             {
-                var json = "";
-                    json = JsonSerializer.Serialize(_settings, new JsonSerializerOptions
+                var json = JsonSerializer.Serialize(_settings, new JsonSerializerOptions
                 {
                     WriteIndented = true
                 });
@@ -140,7 +139,6 @@ namespace EvroFen.Services
             }
 
             SaveSettings();
-            var savedInfo = CredentialHelper.GetCredential(account.Username);
             return Task.CompletedTask;
         }
 

@@ -123,7 +123,7 @@ public partial class MainViewModel : ViewModelBase
             MailViewer = new WebView();
             Binding binding = new() { Path = "SelectedMessage.DisplayBody", Source = this };
             binding.Converter = Avalonia.Application.Current.FindResource("MailBodyThemeConverter") as IValueConverter;
-            _mailViewer.Bind(WebView.HtmlContentProperty, binding);
+            MailViewer.Bind(WebView.HtmlContentProperty, binding);
             MailViewer.NavigationStarting += OnNavigationStarting;
         }
         catch (Exception)
@@ -133,7 +133,7 @@ public partial class MainViewModel : ViewModelBase
 
     private void OnThemeChanged(object sender, EventArgs e)
     {
-        _colorMapper.CurrentTheme = Avalonia.Application.Current.ActualThemeVariant;
+        ColorMapper.CurrentTheme = Avalonia.Application.Current.ActualThemeVariant;
 
         // Refresh message colors and body with new theme
         Dispatcher.UIThread.Post(() =>
@@ -141,7 +141,7 @@ public partial class MainViewModel : ViewModelBase
             foreach (var message in FilteredMessages)
             {
                 // Reassign color for each message based on updated theme
-                message.RandomColor = _colorMapper.GetColorForEmail(message.SenderEmail);
+                message.RandomColor = ColorMapper.GetColorForEmail(message.SenderEmail);
             }
             if (SelectedMessage != null)
             {
@@ -250,7 +250,7 @@ public partial class MainViewModel : ViewModelBase
     {
         if (node != null)
         {
-            var lastSelectedNodeId = (SelectedNode as TreeNode)?.EntryIdString;
+            var lastSelectedNodeId = SelectedNode?.EntryIdString;
             Nodes.Clear();
             Nodes.Add(node);
 

@@ -157,9 +157,7 @@ namespace EvroFen.Views
 
         private async void TreeView_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var dataContext = DataContext;
-
-            if (dataContext is MainViewModel viewModel)
+            if (DataContext is MainViewModel viewModel)
             {
                 viewModel.IsLoading = true;
 
@@ -205,9 +203,7 @@ namespace EvroFen.Views
         {
             try
             {
-                var dataContext = DataContext;
-
-                if (dataContext is MainViewModel viewModel)
+                if (DataContext is MainViewModel viewModel)
                 {
                     viewModel.cts?.CancelAsync();
                     viewModel.cts = new CancellationTokenSource();
@@ -496,8 +492,7 @@ namespace EvroFen.Views
             {
                 PSTFilePath = pstFilePath;
 
-                var dataContext = DataContext;
-                if (dataContext is MainViewModel viewModel)
+                if (DataContext is MainViewModel viewModel)
                 {
                     viewModel.PstFilePath = PSTFilePath;
                 }
@@ -519,9 +514,7 @@ namespace EvroFen.Views
 
         private async void AddAccountMenuItem_Click(object? sender, RoutedEventArgs e)
         {
-            var dataContext = DataContext;
-
-            if (dataContext is MainViewModel viewModel)
+            if (DataContext is MainViewModel viewModel)
             {
                 var window = new AddEmailAccountWindow(viewModel._settingsService, false);
                 await window.ShowDialog(VisualRoot as Window);
@@ -570,9 +563,7 @@ namespace EvroFen.Views
 
         private async void ManageAccounts_Click(object? sender, RoutedEventArgs e)
         {
-            var dataContext = DataContext;
-
-            if (dataContext is MainViewModel viewModel)
+            if (DataContext is MainViewModel viewModel)
             {
                 var manageAccountsViewModel = new ManageAccountsViewModel(viewModel._settingsService);
                 var window = new ManageAccountWindow
@@ -589,9 +580,7 @@ namespace EvroFen.Views
 
         private async void ExportButton_Click(object? sender, RoutedEventArgs e)
         {
-            var dataContext = DataContext;
-
-            if (dataContext is MainViewModel viewModel)
+            if (DataContext is MainViewModel viewModel)
             {
                 if (viewModel.Nodes.Count > 0)
                 {
@@ -620,9 +609,7 @@ namespace EvroFen.Views
 
         async Task LoadRecentAccount(Account account)
         {
-            var dataContext = DataContext;
-
-            if (dataContext is MainViewModel viewModel)
+            if (DataContext is MainViewModel viewModel)
             {
                 var window = new LoadWindow(viewModel._settingsService, account);
                 await window.ShowDialog(VisualRoot as Window);

@@ -101,7 +101,7 @@ public partial class MainWindow : Window
         {
             RECT currentWindowPos;
             GetWindowRect(platformHandle.Handle, out currentWindowPos);
-            SystemParametersInfo((uint) SPI_GETWORKAREA, 0, ref workArea, 0);
+            SystemParametersInfo(SPI_GETWORKAREA, 0, ref workArea, 0);
 
             int screenWidth = workArea.Right - workArea.Left;
             int screenHeight = workArea.Bottom - workArea.Top-1;

@@ -25,10 +25,10 @@ namespace EvroFen.Helpers.Converters
             }
             else if (value is decimal size)
             {
-                var decimals = value is long ? 2 : (decimal)value < 0.01m ? 3 : 2;
+                var decimals = value is long ? 2 : size < 0.01m ? 3 : 2;
                 
                 // Truncate the decimal to the specified number of decimals
-                var truncatedSize = Math.Truncate((decimal)size * (int)Math.Pow(10, decimals)) / (decimal)Math.Pow(10, decimals);
+                var truncatedSize = Math.Truncate(size * (int)Math.Pow(10, decimals)) / (decimal)Math.Pow(10, decimals);
                 return $"{truncatedSize} KB";
                 
             }
