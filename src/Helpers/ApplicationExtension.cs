@@ -7,9 +7,9 @@ namespace EvroFen.Helpers
 {
     public static class ApplicationExtension
     {
-        public static void Restart(this Application App)
+        public static void Restart(this Application application)
         {
-            var currentExecutable = App.GetExecutablePath();
+            var currentExecutable = application.GetExecutablePath();
             Process.Start(new ProcessStartInfo { FileName = currentExecutable, UseShellExecute = true });
             // Close the current application
             if (Avalonia.Application.Current!.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime classicDesktop)
@@ -17,7 +17,7 @@ namespace EvroFen.Helpers
                 classicDesktop.Shutdown();
             }
         }
-        public static string GetExecutablePath(this Application App)
+        public static string GetExecutablePath(this Application application)
         {
             string exePath = string.Empty;
 

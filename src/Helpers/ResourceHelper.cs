@@ -16,8 +16,7 @@ namespace EvroFen.Helpers
 
         public static Stream GetAssetStream(string uri)
         {
-            var avaloniaResource = AssetLoader.Open(new Uri(uri));
-            return avaloniaResource;
+            return AssetLoader.Open(new Uri(uri));
         }
     }
 }

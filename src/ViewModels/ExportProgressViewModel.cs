@@ -34,10 +34,10 @@ namespace EvroFen.ViewModels
         public Aspose.Email.Clients.Exchange.WebService.IEWSClient Client { get; set; }
         public List<Aspose.Email.MailMessage> Messages = new List<Aspose.Email.MailMessage>();
 
-        public ExportProgressViewModel(ObservableCollection<TreeNode> nodes, string exportOptions, string destinationPath, int batchSize, bool isDateFilterChecked, DateTimeOffset? startDate, DateTimeOffset? endDate, string namingConvention)
+        public ExportProgressViewModel(ObservableCollection<TreeNode> nodes, string exportFormat, string destinationPath, int batchSize, bool isDateFilterChecked, DateTimeOffset? startDate, DateTimeOffset? endDate, string namingConvention)
         {
             Nodes = nodes;
-            ExportFormat = !string.IsNullOrEmpty(exportOptions) ? exportOptions : "pst";
+            ExportFormat = !string.IsNullOrEmpty(exportFormat) ? exportFormat : "pst";
             DestinationPath = destinationPath;
             BatchSize = batchSize;
             IsDateFilterChecked = isDateFilterChecked;

@@ -30,7 +30,7 @@ namespace EvroFen.ViewModels
         public void AddMailbox()
         {
 
-            var server = new MailboxInfo
+            var mailbox = new MailboxInfo
             {
                 Server = Server,
                 Port = Port,
@@ -39,7 +39,7 @@ namespace EvroFen.ViewModels
                 ProxyPort = ProxyPort,
                 EmailAddress = EmailAddress
             };
-            Mailboxes.Add(server);
+            Mailboxes.Add(mailbox);
             ClearInputs();
         }
 
