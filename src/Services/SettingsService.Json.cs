@@ -1,4 +1,3 @@
-using EvroFen.Helpers;
 using EvroFen.Models;
 using System.Text.Json;
 
